@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace ACheckerClientScan.ScanCategories
+{
+    public class PersonName : SearchPersonalInfo
+    {
+        public static Dictionary<int, int> SearchParam(string WordList)
+        {
+
+            // Passes the "person_name" pattern and its exclusion list to SearchRegexCount.
+            return SearchRegexCount(SearchTarget["person_name"],WordList, SearchNotTarget["person_name"]);
+        }
+    }
+}

@@ -1,0 +1,582 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+using A_Checker_Client_Scan.Lib;
+
+namespace ACheckerClientScan
+{
+    /// <summary>
+    /// Inherits Scan only to reach its static members, such as GetCache and scanSpeed.
+    /// </summary>
+    public class SearchPersonalInfo : Scan
+    {
+        // スキャン済みの情報が格納されている
+        private static Dictionary<string, object> ScanCatch = GetCache();
+
+        //スキャンしない言葉が格納されている、garbage_files.csvをデフォルトとして追加
+        public static Dictionary<string, List<string>> SearchNotTarget = DictionaryData.GetSearchNotTarget();
+
+        //スキャン対象の単語を格納
+        public static Dictionary<string, Regex> SearchTarget = DictionaryData.GetSearchTarget();
+
+        //tmpパスをいれて一時フォルダを生成
+        public static string TmpPath = AUtil.GetTmpPath();
+
+        /// <summary>
+        /// アプリケーションの変数宣言
+        /// </summary>
+        public static Microsoft.Office.Interop.Word.Application    Word2       = null;
+        /// <summary>
+        /// Excel2 and Word2 are started only when the user has no window of that application open.
+        /// They are quit only if the user still has none open at the end.
+        /// </summary>
+        public static Microsoft.Office.Interop.Excel.Application   Excel2      = null;
+        /// <summary>
+        /// PowerPoint is always started and quit only when no user PowerPoint window is open, so a
+        /// user's open session is not closed.
+        /// </summary>
+        public static Microsoft.Office.Interop.PowerPoint.Application PowerPoint= null;
+        /// <summary>
+        /// Excel and Word are private instances, always started and always quit.
+        /// </summary>
+        public static Microsoft.Office.Interop.Excel.Application   Excel        = null;
+        public static Microsoft.Office.Interop.Word.Application    Word        = null;
+
+
+        /// <summary>
+        /// スキャンした情報を返す
+        /// </summary>
+        /// <param name="Files"></param>
+        /// <returns></returns>
+        // 起動条件「始めてスキャンする / スキャンした日時より、スキャン時間が長ければ」
+        public static ScanCacheData GetScanData(List<string> Files)
+        {
+            //返却する変数を保存
+            ScanCacheData FilesScanData = new ScanCacheData();
+            try
+            {
+                // windowのプロセスを格納する
+                var WinTitle = AUtil.WindowTitleList();
+                
+                // The window titles are checked once before starting Office. Instances created
+                // here may themselves show up in the later check.
+                if (!AUtil.IsActiveDocProcese(WinTitle))
+                {
+                    Word2 = new Microsoft.Office.Interop.Word.Application();
+                }
+                if (!AUtil.IsActiveExeProcese(WinTitle))
+                {
+                    Excel2 = new Microsoft.Office.Interop.Excel.Application();
+                }
+
+                // If any constructor throws, the ones after it stay null. The loaders must cope
+                // with a null application.
+                Excel           = new Microsoft.Office.Interop.Excel.Application();
+                Word            = new Microsoft.Office.Interop.Word.Application();
+                PowerPoint      = new Microsoft.Office.Interop.PowerPoint.Application();
+
+            }
+                
+            catch (Exception e)
+            {
+                AUtil.Log(e.ToString(), false);
+                AUtil.Log("オフィスが起動できませんでした。", false);
+
+            }
+
+            // スキャン実行処理
+            // 前回スキャン実行日時がimportした辞書のデータが更新された日時より新しい場合は日時が古い場合に重複スキャンするのでスキャンを分ける
+            try
+            {
+                // When there is no cache or it is empty, every file is fully scanned.
+                if (ScanCatch.ContainsKey("ran_at"))
+                {
+                    DateTime RanAt = new DateTime();
+                    try
+                    {
+                        RanAt = DateTime.Parse(ScanCatch["ran_at"].ToString());
+                    }
+                    catch
+                    {
+                        // An unparsable ran_at is treated as the newest possible time, so the
+                        // cache is trusted instead of being rebuilt.
+                        RanAt = DateTime.Parse("9999/12/31 23:59");
+                    }
+                    // A dictionary updated after the last scan makes cached counts stale, so
+                    // everything is rescanned.
+                    if (RanAt < ScanConf.GetDictionaryDataUpdatedAt())
+                    {
+                        FilesScanData = ScanAll(Files, FilesScanData);
+                    }
+                    else
+                    {
+                        FilesScanData = ScanAllCache(Files, FilesScanData);
+                    }
+                }
+                else
+                {
+                    FilesScanData = ScanAll(Files, FilesScanData);
+                }
+            }
+            catch (Exception e)
+            {
+                AUtil.Log(e.ToString(), false);
+            }
+
+            // Fresh titles are taken after scanning, so a user who opened Office meanwhile keeps
+            // their instance.
+            var Proc = AUtil.WindowTitleList();
+            // Microsoft.Office.Interop.PowerPoint.Application の終了
+            try
+            {
+                if (PowerPoint != null
+                    && AUtil.IsActivePPTProcese(Proc) == false)
+                {
+                    PowerPoint.Quit();
+                    // The reference is released after Quit so that the COM process can exit. Each
+                    // block has its own try so one failure does not leave the other applications
+                    // running.
+                    Marshal.ReleaseComObject(PowerPoint);
+                    PowerPoint = null;
+                }
+            }
+            catch (Exception e)
+            {
+                AUtil.Log(e.ToString(), false);
+            }
+
+            // Microsoft.Office.Interop.Excel.Application の終了
+            try
+            {
+                if (Excel != null)
+                {
+                    Excel.Quit();
+                    Marshal.ReleaseComObject(Excel);
+                    Excel = null;
+                }
+            }
+            catch (Exception e)
+            {
+                AUtil.Log(e.ToString(), false);
+            }
+
+            // Microsoft.Office.Interop.Excel.Application の終了
+            try
+            {
+                if (Excel2 != null
+                    && AUtil.IsActiveExeProcese(Proc) == false)
+                {//使っていない場合
+                    Excel2.Quit();
+                    Marshal.ReleaseComObject(Excel2);
+                    Excel2 = null;
+                }
+            }
+            catch (Exception e)
+            {
+                AUtil.Log(e.ToString(), false);
+            }
+
+            // Microsoft.Office.Interop.Word.Application の終了
+            try
+            {
+                if (Word != null)
+                {
+                    object Null3 = System.Type.Missing;
+                    object Null2 = System.Type.Missing;
+                    object Null1 = System.Type.Missing;
+                    // Word.Quit takes three optional by-ref parameters, so Missing is passed for
+                    // each to use Word's defaults.
+                    Word.Quit(ref Null1, ref Null2, ref Null3);
+                    Marshal.ReleaseComObject(Word);
+                    Word = null;
+                }
+            }
+            catch (Exception e)
+            {
+                AUtil.Log(e.ToString(), false);
+            }
+
+            // Microsoft.Office.Interop.Word.Application の終了
+            try
+            {
+                if (Word2 != null
+                    && AUtil.IsActiveDocProcese(Proc) == false)
+                {//使っていない場合
+                    object Null1 = System.Type.Missing;
+                    object Null2 = System.Type.Missing;
+                    object Null3 = System.Type.Missing;
+                    Word2.Quit(ref Null1, ref Null2, ref Null3);
+                    Marshal.ReleaseComObject(Word2);
+                    Word2 = null;
+                }
+            }
+            catch (Exception e)
+            {
+                AUtil.Log(e.ToString(), false);
+            }
+
+            return FilesScanData;
+        }
+
+        //（1回目）前回のスキャン実行日時がimportした辞書のデータが更新された日時より新しい場合で、jsonCash情報に処理できるファイルが存在しない場合のスキャン処理
+        private static ScanCacheData ScanAll(List<string> Files, ScanCacheData FilesScanData)
+        {
+            // 返却値の構造体を宣言
+            FilesScanData.scan_details = new List<ScanCacheData.Data>();
+            // A counter starting at 1 is passed to the archive loaders and used in the progress
+            // log as "n/total".
+            int count       = 0;
+            int filecount   = Files.Count();
+            // スキャン対象ファイルのリストを回す
+            foreach (string FileName in Files)
+            {
+                //何番目のファイル処理かを数を
+                count++;
+                // １つのファイルをスキャンして結果を返す
+                ScanCacheData.Data filedata = ScanData(FileName, count);
+                // ファイルの名前があるならリストから返却する
+                if (filedata.file_name != null)
+                    FilesScanData.scan_details.Add(filedata);
+                // 何番目のファイルをスキャンしたか、ファイル名、ファイルサイズをログにみえるように表示
+                AUtil.Log(count.ToString() + "/" + filecount + "  file name is :  " + FileName + "\r\n " + " :filesize is : " + AUtil.GetFileSize(FileName), false);
+                // The delay applies after every file, whether it was skipped or not.
+                AUtil.WaitForScan(scanSpeed);
+            }
+
+            return FilesScanData;
+        }
+        
+        //(2回目)前回のスキャン実行日時がimportした辞書のデータが更新された日時より新しい場合で、jsonCash情報に処理できるファイルが存在している場合のスキャン処理
+        private static ScanCacheData ScanAllCache(List<string> Files,ScanCacheData FilesScanData)
+        { // 返却するデータの構造情報を初期化
+            // Any previous result list is discarded. Cached entries are copied in by reference.
+            FilesScanData.scan_details =  new List<ScanCacheData.Data>();
+            int count   = 0;
+            // スキャン対象ファイルのリストを回す
+            foreach (string FileName in Files)
+            {
+                // 進捗を計算しやすいように、何番目のファイルを処理してるかの番号を順次に足していく
+                count++;
+                // jsonファイルのキャッシュファイルを取得して格納
+                Dictionary<string, ScanCacheData.Data> scan_datas = (Dictionary<string, ScanCacheData.Data>)ScanCatch["scan_datas"];
+                // ファイルの最終更新日時を取得
+                DateTime ScanFileDateTime   =  System.IO.File.GetLastWriteTime(FileName);
+                // 何番目のファイルをスキャンしたか、ファイル名、ファイルサイズをログにみえるように表示
+                AUtil.Log(count.ToString() + "/" + Files.Count() + "  file name is :  " + FileName + "\r\n " + " :filesize is : " + AUtil.GetFileSize(FileName) + " byte", false);
+                //ファイルの更新日時が前回スキャン日時以前で、キャッシュにファイル名が存在する場合
+                if (ScanFileDateTime <= DateTime.Parse(ScanCatch["ran_at"].ToString()) && scan_datas.ContainsKey(FileName))
+                {
+                    // A file is reused only if it is unmodified since the last scan and was in
+                    // that scan. Skipped entries are reused too, even if the size limit has
+                    // changed since.
+                    FilesScanData.scan_details.Add(scan_datas[FileName]);
+                }
+                else
+                {
+                    // ファイルをスキャンして結果の構造情報を返す
+                    ScanCacheData.Data filedata = ScanData(FileName, count);
+                    // ファイル名があるならリストから返却する
+                    if (filedata.file_name != null)
+                        FilesScanData.scan_details.Add(filedata);
+                }
+                AUtil.WaitForScan(scanSpeed);
+            }
+
+            return FilesScanData;
+        }
+
+        /// <summary>
+        /// スキャン対象単語が何か所にあるか計上して返す
+        /// </summary>
+        /// <param name="WordList"></param>
+        /// <param name="Data"></param>
+        /// <returns></returns>
+        public static Dictionary<string, int> ScanDataCount(string WordList, Dictionary<string, int> Data)
+        {
+            // For each match position, this keeps the winning category. Only one entry survives
+            // per position.
+            Dictionary<int, List<Dictionary<int, string>>> ReList = new Dictionary<int, List<Dictionary<int, string>>>();
+            List<int> MixKeyList = new List<int>(); 
+            Dictionary<int, int> ASearchCount   = ScanCategories.PlaceName.SearchParam(WordList);
+            Dictionary<int, int> BSearchCount   = ScanCategories.PersonName.SearchParam(WordList);
+            Dictionary<int, int> CSearchCount   = ScanCategories.MailAddress.SearchParam(WordList);
+            Dictionary<int, int> DSearchCount   = ScanCategories.CreditCard.SearchParam(WordList);
+            Dictionary<int, int> ESearchCount   = ScanCategories.MyNumber.SearchParam(WordList);
+            Dictionary<int, int> FSearchCount   = ScanCategories.Telphone.SearchParam(WordList);
+            Dictionary<int, int> GSearchCount   = ScanCategories.PostalCode.SearchParam(WordList);
+            Dictionary<int, int> HSearchCount   = ScanCategories.Other.SearchParam(WordList);
+            // Positions that appear in more than one category are listed again, which can re-run
+            // the same position. Every occurrence overwrites ReList[mixkey] with the same result.
+            MixKeyList.AddRange(ASearchCount.Keys);
+            MixKeyList.AddRange(BSearchCount.Keys);
+            MixKeyList.AddRange(CSearchCount.Keys);
+            MixKeyList.AddRange(DSearchCount.Keys);
+            MixKeyList.AddRange(FSearchCount.Keys);
+            MixKeyList.AddRange(GSearchCount.Keys);
+            MixKeyList.AddRange(HSearchCount.Keys);
+            MixKeyList.AddRange(ESearchCount.Keys);
+
+            foreach(int mixkey in MixKeyList)
+            {
+                // Per position, the longest match wins. Ties keep every tied category, but the
+                // loop at 1078 then keeps only one of them.
+                int MaxSearchCount = 0;
+                Dictionary<string, int> massageData = new Dictionary<string, int>(); ;
+                if (ASearchCount.ContainsKey(mixkey))
+                {
+                    massageData["place_name"] = ASearchCount[mixkey];
+                    MaxSearchCount = ASearchCount[mixkey];
+                }
+                if(BSearchCount.ContainsKey(mixkey))
+                {
+                    if(MaxSearchCount == 0 || MaxSearchCount == BSearchCount[mixkey])
+                    {
+                        massageData["person_name"] = BSearchCount[mixkey];
+                    }
+                    else if(MaxSearchCount < BSearchCount[mixkey]){
+
+                        // A longer match discards all the shorter categories collected so far.
+                        massageData = new Dictionary<string, int>();
+                        massageData["person_name"] = BSearchCount[mixkey];
+                        MaxSearchCount = BSearchCount[mixkey];
+                    }
+                }
+                if (CSearchCount.ContainsKey(mixkey))
+                {
+                    if (MaxSearchCount == 0 || MaxSearchCount == CSearchCount[mixkey])
+                    {
+                        massageData["mail_address"] = CSearchCount[mixkey];
+                    }
+                    else if (MaxSearchCount < CSearchCount[mixkey])
+                    {
+                        massageData = new Dictionary<string, int>();
+                        massageData["mail_address"] = CSearchCount[mixkey];
+                        MaxSearchCount = CSearchCount[mixkey];
+                    }
+                }
+                if (DSearchCount.ContainsKey(mixkey))
+                {
+                    if (MaxSearchCount == 0 || MaxSearchCount == DSearchCount[mixkey])
+                    {
+                        massageData["credit_card"] = DSearchCount[mixkey];
+                    }
+                    else if (MaxSearchCount < DSearchCount[mixkey])
+                    {
+                        massageData = new Dictionary<string, int>();
+                        massageData["credit_card"] = DSearchCount[mixkey];
+                        MaxSearchCount = DSearchCount[mixkey];
+                    }
+                }
+                if (ESearchCount.ContainsKey(mixkey))
+                {
+                    if (MaxSearchCount == 0 || MaxSearchCount == ESearchCount[mixkey])
+                    {
+                        massageData["my_number"] = ESearchCount[mixkey];
+                    }
+                    else if (MaxSearchCount < ESearchCount[mixkey])
+                    {
+                        massageData = new Dictionary<string, int>();
+                        massageData["my_number"] = ESearchCount[mixkey];
+                        MaxSearchCount = ESearchCount[mixkey];
+                    }
+                }
+                if (FSearchCount.ContainsKey(mixkey))
+                {
+                    if (MaxSearchCount == 0 || MaxSearchCount == FSearchCount[mixkey])
+                    {
+                        massageData["telphone"] = FSearchCount[mixkey];
+                    }
+                    else if (MaxSearchCount < FSearchCount[mixkey])
+                    {
+                        massageData = new Dictionary<string, int>();
+                        massageData["telphone"] = FSearchCount[mixkey];
+                        MaxSearchCount = FSearchCount[mixkey];
+                    }
+                }
+                if (GSearchCount.ContainsKey(mixkey))
+                {
+                    if (MaxSearchCount == 0 || MaxSearchCount == GSearchCount[mixkey])
+                    {
+                        massageData["postal_code"] = GSearchCount[mixkey];
+                    }
+                    else if (MaxSearchCount < GSearchCount[mixkey])
+                    {
+                        massageData = new Dictionary<string, int>();
+                        massageData["postal_code"] = GSearchCount[mixkey];
+                        MaxSearchCount = GSearchCount[mixkey];
+                    }
+                }
+                if (HSearchCount.ContainsKey(mixkey))
+                {
+                    if (MaxSearchCount == 0 || MaxSearchCount == HSearchCount[mixkey])
+                    {
+                        massageData["other"] = HSearchCount[mixkey];
+                    }
+                    else if (MaxSearchCount < HSearchCount[mixkey])
+                    {
+                        massageData = new Dictionary<string, int>();
+                        massageData["other"] = HSearchCount[mixkey];
+                        MaxSearchCount = HSearchCount[mixkey];
+                    }
+                }
+
+                foreach (KeyValuePair<string, int> keyValuePair in massageData)
+                {
+                    // The list is recreated on each pass. With tied categories, only the last one
+                    // in massageData's order counts.
+                    ReList[mixkey] = new List<Dictionary<int, string>>();
+                    ReList[mixkey].Add(new Dictionary<int, string> { { keyValuePair.Value, keyValuePair.Key } });
+                }
+            }
+
+            
+            foreach (KeyValuePair<int , List<Dictionary<int , string>>>keyValuePairs in ReList)
+            {
+                foreach (Dictionary<int , string> kv in keyValuePairs.Value)
+                {
+                    foreach (string kvs in kv.Values)
+                    {
+                        // Each position adds 1 to its winning category, whatever the match length.
+                        // Data must already hold every category key, or this throws.
+                        Data[kvs] += 1;
+                    }
+                }
+            }
+            ReList = null;
+            return Data;
+        }
+
+        /// <summary>
+        /// スキャン対象単語を見つけて、スキャン対象ファイル情報から正規表現検索で情報をキャッチして返す
+        /// </summary>
+        /// <param name="regex"></param>
+        /// <param name="WordList"></param>
+        /// <param name="NotTarget"></param>
+        /// <returns></returns>
+        public static Dictionary<int, int> SearchRegexCount(Regex regex, string WordList, List<string> NotTarget)
+        {
+
+            Dictionary<int, int> maxSearch = new Dictionary<int, int>();
+            // Key is the match start index and value is its length. A match found in the NotTarget
+            // list is left out.
+            foreach (Match match in regex.Matches(WordList))
+            {
+                if (NotTarget.IndexOf(match.Value) == -1)
+                {
+                    // Match.Value is compared exactly against the NotTarget words, with no change
+                    // of case.
+                    maxSearch[match.Index] = match.Value.Length;
+                }
+            }
+            
+            return maxSearch;
+        }
+
+        /// <summary>
+        /// スキャン対象単語を正規表現用に初期化
+        /// </summary>
+        /// <param name="str"></param>
+        /// <returns></returns>
+        public static Regex GetRegex(string str)
+        {
+            // 検索内容を変数に入れる
+            Regex RegexObj = new Regex(@str);
+            return RegexObj;
+        }
+
+        /// <summary>
+        /// 一定の容量を超えるとスキャンを中断する
+        /// </summary>
+        /// <returns></returns>
+        private static bool FileSizeOrverSkip(string FileName)
+        {
+            // Despite its name, true means "within the size limit, so scan it". Over the limit
+            // returns false.
+            bool Skip = true;
+            // Archives are recognised by case-sensitive extension and use the larger or different
+            // MaxCompressionFileSize limit.
+            if (FileName.EndsWith(".zip") || FileName.EndsWith(".tar") || FileName.EndsWith(".gz"))
+            {
+                if (AUtil.GetFileSize(FileName) > AUtil.MaxCompressionFileSize) // 圧縮ファイルサイズ超
+                    Skip = false;
+            }
+            else
+            {
+                if (AUtil.GetFileSize(FileName) > AUtil.MaxFileSize) // 標準ファイルサイズ超
+                    Skip = false;
+            }
+            return Skip;
+        }
+
+        /// <summary>
+        /// サイズ上限を超えた場合はキャッチした数値をすべて0で返却する
+        /// サイズ上限以下はファイルの拡張子別にファイルを取得して置き換えて結果を返す
+        /// </summary>
+        private static ScanCacheData.Data ScanData(string FileName, int count)
+        {
+            ScanCacheData.Data ScanCount = new ScanCacheData.Data();
+            Dictionary<string, int> ScanDataObj = new Dictionary<string, int>();
+            // Dispatch is by case-sensitive file ending. Everything else, including Office
+            // documents, goes to TextLoader.
+            if (FileSizeOrverSkip(FileName))
+            {
+                if (FileName.EndsWith(".zip"))
+                {
+                    ScanDataObj = ZipLoader.ReadBook(FileName, count);
+                }
+                else if (FileName.EndsWith(".tar"))
+                {
+                    ScanDataObj = FileTypesRead.TarLoader.ReadBook(FileName, count);
+                }
+                else if (FileName.EndsWith(".gz"))
+                {
+                    ScanDataObj = FileTypesRead.TarGzLoader.ReadBook(FileName, count);
+                }
+                else
+                {
+                    ScanDataObj = TextLoader.ReadBook(FileName);
+                }
+            }
+            else
+            {
+                ScanDataObj["place_name"]       = 0;
+                ScanDataObj["credit_card"]      = 0;
+                ScanDataObj["mail_address"]     = 0;
+                ScanDataObj["my_number"]        = 0;
+                ScanDataObj["other"]            = 0;
+                ScanDataObj["person_name"]      = 0;
+                ScanDataObj["postal_code"]      = 0;
+                ScanDataObj["telphone"]         = 0;
+                // is_skip is carried as 1 inside the int dictionary and becomes the boolean flag
+                // below.
+                ScanDataObj["is_skip"]          = 1;
+            }
+            // Every loader result must contain all eight count keys and "is_skip", or the lookups
+            // below throw.
+            ScanCount.file_name             = FileName;
+            ScanCount.place_name_count      = ScanDataObj["place_name"];
+            ScanCount.credit_card_count     = ScanDataObj["credit_card"];
+            ScanCount.mail_address_count    = ScanDataObj["mail_address"];
+            ScanCount.my_number_count       = ScanDataObj["my_number"];
+            ScanCount.other_count           = ScanDataObj["other"];
+            ScanCount.person_name_count     = ScanDataObj["person_name"];
+            ScanCount.postal_code_count     = ScanDataObj["postal_code"];
+            ScanCount.telphone_count        = ScanDataObj["telphone"];
+            if (ScanDataObj["is_skip"] == 1)
+            {
+                ScanCount.is_skip = true;
+            }
+            else
+            {
+                ScanCount.is_skip = false;
+            }
+
+            ScanDataObj = null;
+
+            // スキャン情報を返却
+            return ScanCount;
+        }
+    }
+}

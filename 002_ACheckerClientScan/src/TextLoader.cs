@@ -1,0 +1,9 @@
+namespace ACheckerClientScan
+{
+    /**
+     * パーソナル情報の取得クラス
+     */
+    public class TextLoader : SearchPersonalInfo
+    {
+    }
+}
