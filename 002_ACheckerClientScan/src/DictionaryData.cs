@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using A_Checker_Client_Scan.Lib;
 
 namespace ACheckerClientScan
 {

@@ -2,8 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SQLite;
+using ACheckerClientScan;
 
-namespace ACheckerClientScan
+namespace A_Checker_Client_Scan.Lib
 {
     /// <summary>
     /// Minimal SQLite helpers; each call opens its own connection to the tool's database. Table and
