@@ -329,7 +329,7 @@ namespace ACheckerClient
                 {
                     if (File.Exists(filePath[i]))
                     {
-                        StreamReader file = new StreamReader(filePath[i], Encoding.GetEncoding("Shift_JIS"));
+                        StreamReader file = new StreamReader(filePath[i], Encoding.GetEncoding("utf-8"));
                         string postData = file.ReadToEnd();
                         file.Close();
 

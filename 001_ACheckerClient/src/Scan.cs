@@ -462,6 +462,10 @@ namespace ACheckerClient
             {
                 get; set;
             }
+            public bool is_skip
+            {
+                get; set;
+            }
         }
 
         public string api_key
