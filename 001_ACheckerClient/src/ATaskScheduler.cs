@@ -24,7 +24,7 @@ namespace ACheckerClient
             ITaskFolder folder =    null;
 
             try{
-                service = (ITaskService) Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_TaskScheduler));
+                service = new TaskSchedulerClass();
                 service.Connect();
                 folder = service.GetFolder("\\");
 
@@ -49,7 +49,7 @@ namespace ACheckerClient
             }
 
             try{
-                service = (ITaskService) Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_TaskScheduler));
+                service = new TaskSchedulerClass();
                 service.Connect();
 
                 ITaskFolder folder = null;
@@ -147,7 +147,7 @@ namespace ACheckerClient
             }
 
             try{
-                service = (ITaskService) Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_TaskScheduler));
+                service = new TaskSchedulerClass();
                 service.Connect();
 
                 ITaskFolder folder = null;

@@ -690,7 +690,10 @@ namespace ACheckerClient
             var processName = "A-Checker-Client-Scan";
             foreach (Process procs in p)
             {
-                if (procs.ProcessName == processName && procs.Responding == false)
+                // .NET answers Responding true for a process with no main window, such as this
+                // console scanner, and Mono answers false for every other process: the window is
+                // asked for first, so that on either only a hung window stops the scan.
+                if (procs.ProcessName == processName && procs.MainWindowHandle != IntPtr.Zero && procs.Responding == false)
                 {
                     //応答していない場合はプロセスを終了する
                     AUtil.prosaceStop(processName);
