@@ -49,14 +49,16 @@ namespace ACheckerClientScan.ScanCategories
             {
                 Regex regexSJIS = new Regex(@"[０-９：－　]+");
                 var checknum = mynumber;
-                // Full-width digits become ASCII here, so e - '0' below maps them to 0 to 9.
+                // Full-width digits become ASCII here. Only ASCII digits are then kept, so the
+                // match's boundary characters and separators drop out; a match with kanji numerals
+                // keeps fewer than 12 digits and is invalid.
                 checknum = regexSJIS.Replace(checknum, new MatchEvaluator(convertInt));
-                checknum = checknum.Replace("-", "").Replace("ー", "").Replace(".", "");
+                checknum = new string(checknum.Where(c => c >= '0' && c <= '9').ToArray());
                 var arrayTmp = checknum.Select(e => e - '0').Reverse();
                 Int32 check_code1 = arrayTmp.First();
                 Int32 CheckCode = arrayTmp.Skip(1).Select((e, i) => e * ( i > 5? i - 4 : i + 2)).Sum() % 11;
                 Int32 CheckCode2 = (CheckCode == 0 || CheckCode == 1) ? 0 : 11 - CheckCode;
-                return check_code1 == CheckCode2;
+                return checknum.Length == 12 && check_code1 == CheckCode2;
             }
             catch (Exception ex)
             {
