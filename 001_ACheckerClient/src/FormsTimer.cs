@@ -509,7 +509,7 @@ namespace ACheckerClient
                             // The end call is made only once no unsent data remains for this
                             // ran_at. A date sent in several batches is closed after its last
                             // batch.
-                            if (Scan.GetOldScanData(ran_at["ran_at"]) == null)
+                            if (((List<int>)Scan.GetOldScanData(ran_at["ran_at"])["ScanDataIds"]).Count == 0)
                             {
                                 scanRegistrationEnd((string)ran_at["ran_at"]);
                             }
