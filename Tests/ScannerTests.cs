@@ -84,22 +84,12 @@ namespace Tests
                 WriteTar(File.Create(Path.Combine(docs, "list.tar")), "list.csv", "\"加藤\",\"kato@example.com\"");
                 WriteTar(new GZipOutputStream(File.Create(Path.Combine(docs, "memo.tar.gz"))), "memo.txt", "木村 愛知県名古屋市 〒460-0001 カード 5500-0000-0000-0004");
 
-                File.Delete(AUtil.GetCachePath());
-                var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "A-Checker-Client-Scan.exe") + "\" /datetime \"2026/12/13 10:00:00\"")
-                {
-                    WorkingDirectory = work,
-                    UseShellExecute = false,
-                };
-                using (var scanner = Process.Start(start))
-                {
-                    if (!scanner.WaitForExit(120000)) scanner.Kill();
-                    Assert.True(scanner.HasExited, "the scanner did not finish in 2 minutes");
-                }
+                // Hidden files are passed over; files over the size limit are skipped unread.
+                File.WriteAllText(Path.Combine(docs, ".hidden.txt"), "hidden@example.com");
+                File.WriteAllText(Path.Combine(docs, "big.txt"), "big@example.com " + new string('x', 5000000));
 
-                ScanCacheData cache;
-                // The scanner writes the JSON with a BOM, which ReadAllText drops.
-                using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(File.ReadAllText(AUtil.GetCachePath()))))
-                    cache = (ScanCacheData)new DataContractJsonSerializer(typeof(ScanCacheData)).ReadObject(stream);
+                File.Delete(AUtil.GetCachePath());
+                ScanCacheData cache = RunScanner(work);
                 Assert.Equal("2026/12/13 10:00:00", cache.ran_at);
                 // place, credit_card, mail, my_number, other, person, postal, tel, is_skip
                 var expected = new Dictionary<string, string>
@@ -114,10 +104,39 @@ namespace Tests
                     { "members.zip", "1 0 0 0 0 1 0 1 False" },
                     { "list.tar", "0 0 1 0 0 1 0 0 False" },
                     { "memo.tar.gz", "1 1 0 0 0 1 1 0 False" },
+                    { "big.txt", "0 0 0 0 0 0 0 0 True" },
                 };
                 Assert.Equal(expected, cache.scan_details.ToDictionary(d => Path.GetFileName(d.file_name.Replace('\\', '/')),
                     d => string.Join(" ", d.place_name_count, d.credit_card_count, d.mail_address_count, d.my_number_count, d.other_count,
                         d.person_name_count, d.postal_code_count, d.telphone_count, d.is_skip)));
+            }
+            finally
+            {
+                Directory.Delete(work, true);
+            }
+        }
+
+        [Fact]
+        public void ScannerReusesCountsOfUnchangedFilesUntilTheDictionaryIsNewer()
+        {
+            string work = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(Path.Combine(work, "Docs"));
+            try
+            {
+                string file = Path.Combine(work, "Docs", "a.txt");
+                File.WriteAllText(file, "taro@example.com");
+                File.SetLastWriteTime(file, new DateTime(2026, 12, 1));
+                var row = new Dictionary<string, object> { { "id", 1 }, { "dictionary_data_updated_at", "2026/12/01 00:00:00" } };
+
+                // An unchanged file keeps the counts that the last scan cached for it.
+                File.WriteAllText(AUtil.GetCachePath(), "{\"ran_at\":\"2026/12/13 09:00:00\",\"scan_details\":[{\"file_name\":\"Docs/a.txt\",\"mail_address_count\":5,\"is_skip\":false}]}");
+                ACheckerClient.ORMapper.InsertAndUpdate("scan_conf", row, row.Keys.ToList(), "id");
+                Assert.Equal(5, RunScanner(work).scan_details.Single().mail_address_count);
+
+                // A dictionary newer than the last scan makes every file be read again.
+                row["dictionary_data_updated_at"] = "2026/12/14 00:00:00";
+                ACheckerClient.ORMapper.InsertAndUpdate("scan_conf", row, row.Keys.ToList(), "id");
+                Assert.Equal(1, RunScanner(work).scan_details.Single().mail_address_count);
             }
             finally
             {
@@ -149,6 +168,24 @@ namespace Tests
             {
                 File.Delete(path);
             }
+        }
+
+        // Runs the scanner from its command line in the given folder and reads the cache it writes.
+        static ScanCacheData RunScanner(string work)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "A-Checker-Client-Scan.exe") + "\" /datetime \"2026/12/13 10:00:00\"")
+            {
+                WorkingDirectory = work,
+                UseShellExecute = false,
+            };
+            using (var scanner = Process.Start(start))
+            {
+                if (!scanner.WaitForExit(120000)) scanner.Kill();
+                Assert.True(scanner.HasExited, "the scanner did not finish in 2 minutes");
+            }
+            // The scanner writes the JSON with a BOM, which ReadAllText drops.
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(File.ReadAllText(AUtil.GetCachePath()))))
+                return (ScanCacheData)new DataContractJsonSerializer(typeof(ScanCacheData)).ReadObject(stream);
         }
 
         static Dictionary<string, int> Count(string text) =>
