@@ -105,8 +105,10 @@ namespace Tests
                 Assert.Empty(ORMapper.Select("scan_data", new List<string> { "id" }));
                 Assert.Contains(ORMapper.Select("dictionary_data", new List<string> { "search_word" }), r => (string)r["search_word"] == "社外秘");
                 Assert.Contains("Docs", (string)ORMapper.Select("scan_conf", new List<string> { "add_target_files" })[0]["add_target_files"]);
-                Assert.Equal(File.ReadAllBytes(Path.Combine(data, "a-checker-client.msi")), File.ReadAllBytes(AUtil.GetNewMsiPath()));
-                Assert.Matches("\"ClientId\" serializeAs=\"String\">\\s*<value>1</value>", File.ReadAllText(userConfig()));
+                // Each tick downloads the newer installer again, deleting the old copy first.
+                byte[] msi = File.ReadAllBytes(Path.Combine(data, "a-checker-client.msi"));
+                WaitFor(() => { try { return File.ReadAllBytes(AUtil.GetNewMsiPath()).SequenceEqual(msi); } catch (IOException) { return false; } }, 30);
+                WaitFor(() => Regex.IsMatch(File.ReadAllText(userConfig()), "\"ClientId\" serializeAs=\"String\">\\s*<value>1</value>"), 30);
             }
             finally
             {
