@@ -145,6 +145,23 @@ namespace Tests
         }
 
         [Fact]
+        public void LongestMatchAtAPositionWins()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            File.WriteAllText(path, "カード 4111 1111 1111 1111 です");
+            try
+            {
+                Dictionary<string, int> counts = TextLoader.ReadBook(path);
+                Assert.Equal(1, counts["credit_card"]);
+                Assert.Equal(0, counts["my_number"]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void MyNumberIsCheckedOnItsDigitsAlone()
         {
             Assert.Equal(1, Count("番号 123456789018 です")["my_number"]);

@@ -334,6 +334,7 @@ namespace ACheckerClientScan
                     if(MaxSearchCount == 0 || MaxSearchCount == BSearchCount[mixkey])
                     {
                         massageData["person_name"] = BSearchCount[mixkey];
+                        MaxSearchCount = BSearchCount[mixkey];
                     }
                     else if(MaxSearchCount < BSearchCount[mixkey]){
 
@@ -348,6 +349,7 @@ namespace ACheckerClientScan
                     if (MaxSearchCount == 0 || MaxSearchCount == CSearchCount[mixkey])
                     {
                         massageData["mail_address"] = CSearchCount[mixkey];
+                        MaxSearchCount = CSearchCount[mixkey];
                     }
                     else if (MaxSearchCount < CSearchCount[mixkey])
                     {
@@ -361,6 +363,7 @@ namespace ACheckerClientScan
                     if (MaxSearchCount == 0 || MaxSearchCount == DSearchCount[mixkey])
                     {
                         massageData["credit_card"] = DSearchCount[mixkey];
+                        MaxSearchCount = DSearchCount[mixkey];
                     }
                     else if (MaxSearchCount < DSearchCount[mixkey])
                     {
@@ -374,6 +377,7 @@ namespace ACheckerClientScan
                     if (MaxSearchCount == 0 || MaxSearchCount == ESearchCount[mixkey])
                     {
                         massageData["my_number"] = ESearchCount[mixkey];
+                        MaxSearchCount = ESearchCount[mixkey];
                     }
                     else if (MaxSearchCount < ESearchCount[mixkey])
                     {
@@ -387,6 +391,7 @@ namespace ACheckerClientScan
                     if (MaxSearchCount == 0 || MaxSearchCount == FSearchCount[mixkey])
                     {
                         massageData["telphone"] = FSearchCount[mixkey];
+                        MaxSearchCount = FSearchCount[mixkey];
                     }
                     else if (MaxSearchCount < FSearchCount[mixkey])
                     {
@@ -400,6 +405,7 @@ namespace ACheckerClientScan
                     if (MaxSearchCount == 0 || MaxSearchCount == GSearchCount[mixkey])
                     {
                         massageData["postal_code"] = GSearchCount[mixkey];
+                        MaxSearchCount = GSearchCount[mixkey];
                     }
                     else if (MaxSearchCount < GSearchCount[mixkey])
                     {
@@ -413,6 +419,7 @@ namespace ACheckerClientScan
                     if (MaxSearchCount == 0 || MaxSearchCount == HSearchCount[mixkey])
                     {
                         massageData["other"] = HSearchCount[mixkey];
+                        MaxSearchCount = HSearchCount[mixkey];
                     }
                     else if (MaxSearchCount < HSearchCount[mixkey])
                     {
