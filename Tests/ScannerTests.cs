@@ -145,6 +145,29 @@ namespace Tests
         }
 
         [Fact]
+        public void ScannerLeavesOutTheManagersExclusions()
+        {
+            string work = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(Path.Combine(work, "Docs", "secret"));
+            Directory.CreateDirectory(Path.Combine(work, "Docs", "open"));
+            var row = new Dictionary<string, object> { { "id", 1 }, { "no_target_files", "[\"Docs/secret\", \"Docs/open/excluded.txt\"]" } };
+            try
+            {
+                foreach (string file in new[] { "secret/s.txt", "open/excluded.txt", "open/kept.txt" })
+                    File.WriteAllText(Path.Combine(work, "Docs", file), "taro@example.com");
+                File.Delete(AUtil.GetCachePath());
+                ACheckerClient.ORMapper.InsertAndUpdate("scan_conf", row, row.Keys.ToList(), "id");
+                Assert.Equal(new[] { "Docs/open/kept.txt" }, RunScanner(work).scan_details.Select(d => d.file_name.Replace('\\', '/')));
+            }
+            finally
+            {
+                row["no_target_files"] = "";
+                ACheckerClient.ORMapper.InsertAndUpdate("scan_conf", row, row.Keys.ToList(), "id");
+                Directory.Delete(work, true);
+            }
+        }
+
+        [Fact]
         public void LongestMatchAtAPositionWins()
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");

@@ -304,7 +304,7 @@ namespace ACheckerClientScan
                     {
                         //スキャン対象外ファイルのリストか確認、260バイト
                         if (value.Length < 260
-                            && Array.IndexOf(ExclusionDirectoryAndFiles, value) == -1
+                            && Array.IndexOf(ExclusionDirectoryAndFiles, AUtil.PathFormat(value)) == -1
                             && (File.GetAttributes(value) & FileAttributes.Hidden) != FileAttributes.Hidden 
                             && Array.IndexOf(FileType, Path.GetExtension(value)) != -1)
                         {
@@ -332,7 +332,7 @@ namespace ACheckerClientScan
                         }
                     }
                     //スキャン対象外ファイルのリストと一致した場合、ファイルを返す
-                    if (Array.IndexOf(ExclusionDirectoryAndFiles, DirPath) != -1)
+                    if (Array.IndexOf(ExclusionDirectoryAndFiles, AUtil.PathFormat(DirPath)) != -1)
                     {
                         // An excluded directory that was passed in directly still contributes its
                         // own files, but none of its subfolders.
@@ -346,7 +346,7 @@ namespace ACheckerClientScan
                         {
                             // ディレクトリでスキャン対象かつ、隠しファイルではなく、スキャンファイルに存在しない
                             if ((File.GetAttributes(value) & System.IO.FileAttributes.Hidden) != System.IO.FileAttributes.Hidden
-                                && Array.IndexOf(ExclusionDirectoryAndFiles, value) == -1)
+                                && Array.IndexOf(ExclusionDirectoryAndFiles, AUtil.PathFormat(value)) == -1)
                             {
                                 //再帰的にファイルを取得
                                 GetAllFiles(value).ForEach(
