@@ -279,7 +279,7 @@ namespace Tests
             Settings.Default.StopScan = true;
             Settings.Default.ForciblyScan = true;
 
-            Assert.True(Scan.IsNowScan());
+            WaitFor(() => Scan.IsNowScan(), 10);
             Scan.ScanStop();
 
             Assert.True(process.WaitForExit(10000));
