@@ -5,6 +5,8 @@ using System.Configuration.Install;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -114,6 +116,40 @@ namespace Tests
             {
                 if (client != null && !client.HasExited) client.Kill();
                 server.Stop();
+            }
+        }
+
+        [Fact]
+        public void InterruptedInstallerDownloadLeavesNoInstallerToRun()
+        {
+            // A manager that promises 1000 bytes, sends 10 and closes.
+            var listener = new TcpListener(IPAddress.Loopback, 3031);
+            listener.Start();
+            var manager = new Thread(() =>
+            {
+                using (TcpClient connection = listener.AcceptTcpClient())
+                using (NetworkStream stream = connection.GetStream())
+                {
+                    var request = new StringBuilder();
+                    var buffer = new byte[4096];
+                    while (!Regex.IsMatch(request.ToString(), "\\r\\n\\r\\n.*api_key", RegexOptions.Singleline))
+                        request.Append(Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+                    byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 1000\r\nConnection: close\r\n\r\n0123456789");
+                    stream.Write(answer, 0, answer.Length);
+                }
+            });
+            manager.Start();
+            try
+            {
+                Settings.Default.ManagerIp = "127.0.0.1";
+                Directory.CreateDirectory(Path.GetDirectoryName(AUtil.GetNewMsiPath()));
+                AutoUpdate.FileDunload();
+                Assert.False(File.Exists(AUtil.GetNewMsiPath()));
+            }
+            finally
+            {
+                manager.Join(10000);
+                listener.Stop();
             }
         }
 
@@ -230,6 +266,14 @@ namespace Tests
             result = ApiPost.GetScanRegistrationData("{}");
             Assert.NotEqual("success", result["status"]);
             Assert.IsAssignableFrom<Exception>(result["message"]);
+        }
+
+        [Fact]
+        public void InsertTextKeepsAnApostropheInsideItsValue()
+        {
+            var value = new Dictionary<string, object> { { "name", "O'Brien" } };
+            Assert.Equal("insert into t (\"name\") values('O''Brien')", ORMapper.InsertStr("t", value));
+            Assert.Equal("insert into t (name) values('O''Brien')", A_Checker_Client_Scan.Lib.ORMapper.InsertStr("t", value));
         }
 
         [Fact]

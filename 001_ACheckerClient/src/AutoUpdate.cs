@@ -62,9 +62,10 @@ namespace ACheckerClient
         /// </summary>
         public static void FileDunload()
         {
+            string msiPath = AUtil.GetNewMsiPath();
+            FileStream fileStream = null;
             try
             {
-                string msiPath = AUtil.GetNewMsiPath();
                 string downloadUrl = "http://" + ACheckerClient.Properties.Settings.Default.ManagerIp + ":3031/apis/client_app_download";
                 string postData = "{" + @"""api_key"": """ + AUtil.GetApiKey() + @"""}";
                 byte[] postBytes = Encoding.ASCII.GetBytes(postData);
@@ -84,24 +85,38 @@ namespace ACheckerClient
                     File.Delete(msiPath);
                 }
 
-                Stream responseStream = ((HttpWebResponse)request.GetResponse()).GetResponseStream();
-                FileStream fileStream = new FileStream(msiPath, FileMode.Create, FileAccess.Write);
-                byte[] buffer = new byte[1024];
-                while (true)
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (Stream responseStream = response.GetResponseStream())
                 {
-                    int readSize = responseStream.Read(buffer, 0, buffer.Length);
-                    if (readSize == 0)
+                    fileStream = new FileStream(msiPath, FileMode.Create, FileAccess.Write);
+                    byte[] buffer = new byte[1024];
+                    while (true)
                     {
-                        break;
+                        int readSize = responseStream.Read(buffer, 0, buffer.Length);
+                        if (readSize == 0)
+                        {
+                            break;
+                        }
+                        fileStream.Write(buffer, 0, readSize);
                     }
-                    fileStream.Write(buffer, 0, readSize);
+                    // 通知されたサイズより短く終わった受信は失敗とする
+                    if (response.ContentLength >= 0 && fileStream.Length != response.ContentLength)
+                    {
+                        throw new IOException("installer download ended early");
+                    }
+                    fileStream.Close();
+                    responseStream.Close();
                 }
-                fileStream.Close();
-                responseStream.Close();
             }
             catch (Exception e)
             {
                 AUtil.Log(e.ToString());
+                // 途中まで書いたインストーラは AppUpdate で実行されないよう削除する
+                if (fileStream != null)
+                {
+                    fileStream.Close();
+                    File.Delete(msiPath);
+                }
             }
         }
     }

@@ -219,12 +219,12 @@ namespace ACheckerClient
 		/// <param name="value">インサート時に利用するデータ</param>
 		public static string InsertStr(string tableName, Dictionary<string, object> value)
         {
-            // The values are wrapped in quotes and joined into the SQL text; nothing is escaped,
-            // so a value containing a single quote breaks the statement.
+            // The values are wrapped in quotes and joined into the SQL text; a single quote inside
+            // a value is doubled, so it stays part of that value.
             string strSql = "insert into " + tableName;
             var keys = string.Join(",", value.Keys.Select(QuoteIdentifier).ToArray());
-            // For example, the values 1 and ab give "values('1','ab')".
-            var values = string.Join("','", value.Values.ToArray());
+            // For example, the values 1 and a'b give "values('1','a''b')".
+            var values = string.Join("','", value.Values.Select(v => Convert.ToString(v).Replace("'", "''")).ToArray());
             strSql += " (" + keys + ") values('" + values + "')";
             return strSql;
         }

@@ -176,14 +176,14 @@ namespace A_Checker_Client_Scan.Lib
         }
 
         /// <summary>
-        /// Values are quoted without escaping, so a value containing a quote breaks the statement;
-        /// the parameterised form below does not have this problem.
+        /// Values are quoted with any single quote in them doubled; the parameterised form below
+        /// binds them instead.
         /// </summary>
         public static string InsertStr(string tableName, Dictionary<string, object> value)
         {
             string InsertStr = "insert into " + tableName;
             string Columns = string.Join(",", value.Keys.ToArray());
-            string Values = string.Join("','", value.Values.ToArray());
+            string Values = string.Join("','", value.Values.Select(v => Convert.ToString(v).Replace("'", "''")).ToArray());
             InsertStr += " (" + Columns + ") " + "values('" + Values + "')";
             return InsertStr;
         }
