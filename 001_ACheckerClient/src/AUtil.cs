@@ -159,7 +159,7 @@ namespace ACheckerClient
         public static string GetSystemBit()
         {
             string strSystemBit = "";
-            if (true == System.Environment.Is64BitProcess)
+            if (true == System.Environment.Is64BitOperatingSystem)
             {
                 strSystemBit = "64";
             }
@@ -268,8 +268,9 @@ namespace ACheckerClient
             string userName = null;
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT UserName FROM Win32_ComputerSystem");
-                foreach (ManagementObject mo in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT UserName FROM Win32_ComputerSystem"))
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject mo in results)
                 {
                     if (mo["UserName"] != null)
                     {
@@ -290,8 +291,9 @@ namespace ACheckerClient
             {
                 try
                 {
-                    ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystem");
-                    foreach (ManagementObject mo in searcher.Get())
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystem"))
+                    using (ManagementObjectCollection results = searcher.Get())
+                    foreach (ManagementObject mo in results)
                     {
                         if (mo["Name"] != null && mo["PrimaryOwnerName"] != null)
                         {

@@ -76,8 +76,9 @@ namespace ACheckerClient
                 // A-Checker-Client.exe
                 AUtil.SetCurrentVersionRun(Context.Parameters["targetdir"] + "A-Checker-Client.exe", AUtil.GetLogonUserName());
             }
-            catch(Exception)
+            catch(Exception e)
             {
+                AUtil.Log(e.ToString());
             }
         }
 

@@ -17,6 +17,8 @@ namespace ACheckerClient
         private System.Timers.Timer timer = new System.Timers.Timer();
         private FormView formView;
         private int count;
+        // 重なったタイマー処理が同じスキャン結果を二重に作成・送信しないためのロック
+        private static readonly object postLock = new object();
 
         // アプリケーション稼働中に繰り返す処理
         public void Run(FormView form)
@@ -63,8 +65,8 @@ namespace ACheckerClient
                 // 常駐処理の起動
                 this.timer.Elapsed += new ElapsedEventHandler(this.ResidentProcessing);
                 // Elapsed fires on a thread-pool thread, so ticks can overlap with a slow pass.
-                // The persisted IsDataPostNow and IsScanPostDataCreate flags are what stop a
-                // second pass from building or posting the same results.
+                // postLock and the persisted IsDataPostNow and IsScanPostDataCreate flags are what
+                // stop a second pass from building or posting the same results.
                 this.timer.Interval = AUtil.DefaultProcessInterval;
                 this.timer.Enabled = true;
             }
@@ -164,13 +166,20 @@ namespace ACheckerClient
         private void ActiveNetworkRun(string Now)
         {
             // スキャン結果送信中はスキャン結果の送信処理を行わない
-            if (!Properties.Settings.Default.IsDataPostNow)
+            if (!Properties.Settings.Default.IsDataPostNow && Monitor.TryEnter(postLock))
             {
-                // スキャン結果の作成
-                ScanDataCreate(Now);
+                try
+                {
+                    // スキャン結果の作成
+                    ScanDataCreate(Now);
 
-                // スキャン結果送信処理
-                ScanPostStart(Now);
+                    // スキャン結果送信処理
+                    ScanPostStart(Now);
+                }
+                finally
+                {
+                    Monitor.Exit(postLock);
+                }
             }
             else
             {

@@ -123,8 +123,7 @@ namespace ACheckerClient
                     string datetime = jsonData.ran_at;
 
                     // One scan_data row is inserted per file, all sharing the scan's ran_at; a
-                    // parse or insert failure is only written to the console, and rows already
-                    // inserted remain.
+                    // parse or insert failure is logged, and rows already inserted remain.
                     foreach (ScanRegistrationData.Data LocalData in jsonData.scan_details)
                     {
                         Dictionary<string, object> DataBeinsert = new Dictionary<string, object>();
@@ -144,6 +143,7 @@ namespace ACheckerClient
             }
             catch (Exception ex)
             {
+                AUtil.Log(ex.ToString());
                 Console.WriteLine(ex);
                 Console.WriteLine("スキャンデータの保存に失敗しました");
             }

@@ -59,8 +59,10 @@ namespace ACheckerClient
 				Properties.Settings.Default.ActiveAddFileFormat = value["active_add_file_format"].ToString();
 			}
 
-			// Unlike its neighbours, this field has no null check, so a null value throws here.
-			Properties.Settings.Default.IsTaskTrayDisplay = value["is_task_tray_display"].ToString();
+			if (value["is_task_tray_display"] != null)
+			{
+				Properties.Settings.Default.IsTaskTrayDisplay = value["is_task_tray_display"].ToString();
+			}
 
 			if (value["scan_frequency_type"] != null)
 			{
@@ -283,9 +285,9 @@ namespace ACheckerClient
 						nextDT = ScanConf.GetDateTime(DateTime.Now.Year, DateTime.Now.Month, num, hour, minute, 0);
 						if(nowDT > nextDT)
 						{
-							// AddMonths clamps the day; for example, Jan 31 plus one month gives
-							// Feb 28 or 29. The later months then keep that shorter day.
-							nextDT = nextDT.AddMonths(1);
+							// The configured day is applied again in the next month, so a day
+							// clamped in a shorter month (Feb 28 for 31) does not carry over.
+							nextDT = ScanConf.GetDateTime(nextDT.AddMonths(1).Year, nextDT.AddMonths(1).Month, num, hour, minute, 0);
 						}
 					break;
 					case "weekly":
