@@ -133,6 +133,10 @@ namespace Tests
                 ACheckerClient.ORMapper.InsertAndUpdate("scan_conf", row, row.Keys.ToList(), "id");
                 Assert.Equal(5, RunScanner(work).scan_details.Single().mail_address_count);
 
+                // A cache whose time cannot be read is trusted all the same.
+                File.WriteAllText(AUtil.GetCachePath(), "{\"ran_at\":\"not a date\",\"scan_details\":[{\"file_name\":\"Docs/a.txt\",\"mail_address_count\":5,\"is_skip\":false}]}");
+                Assert.Equal(5, RunScanner(work).scan_details.Single().mail_address_count);
+
                 // A dictionary newer than the last scan makes every file be read again.
                 row["dictionary_data_updated_at"] = "2026/12/14 00:00:00";
                 ACheckerClient.ORMapper.InsertAndUpdate("scan_conf", row, row.Keys.ToList(), "id");
@@ -182,6 +186,39 @@ namespace Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void SiblingTargetsAreBothKept()
+        {
+            var row = new Dictionary<string, object> { { "id", 1 }, { "add_target_files", "[\"Data\", \"Data2\", \"Data\\\\sub\"]" } };
+            ACheckerClient.ORMapper.InsertAndUpdate("scan_conf", row, row.Keys.ToList(), "id");
+            try
+            {
+                List<string> targets = AUtil.GetTargetFiles();
+                Assert.Contains("Data", targets);
+                Assert.Contains("Data2", targets);
+                Assert.DoesNotContain("Data\\sub", targets);
+            }
+            finally
+            {
+                row["add_target_files"] = "[\"Docs\"]";
+                ACheckerClient.ORMapper.InsertAndUpdate("scan_conf", row, row.Keys.ToList(), "id");
+            }
+        }
+
+        [Fact]
+        public void CardNumbersAreFoundInEachWrittenForm()
+        {
+            Assert.Equal(1, Count("カード 30112345678901 です")["credit_card"]);
+            Assert.Equal(1, Count("カード ６０１１１１１１１１１１１１１１ です")["credit_card"]);
+        }
+
+        [Fact]
+        public void TextThatReadsAlikeAsUtf8AndShiftJisIsUtf8()
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes("café");
+            Assert.Equal("utf-8", CharCodeDetector.DetectCharCode(bytes, bytes.Length));
         }
 
         [Fact]

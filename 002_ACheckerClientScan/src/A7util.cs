@@ -293,10 +293,10 @@ namespace ACheckerClientScan
                 string maxPath = "";
                 foreach (string value2 in lis)
                 {
-                    // This is a plain string prefix test, so "C:\Data2" counts as under "C:\Data";
-                    // a path always matches itself, so maxPath is never left empty for a non-empty
-                    // entry.
-                    if (value1.StartsWith(value2) && value1.Length >= value2.Length)
+                    // A path is under another only at a folder boundary, so "C:\Data2" is not under
+                    // "C:\Data"; a path always matches itself, so maxPath is never left empty for a
+                    // non-empty entry.
+                    if ((value1 == value2 || value1.StartsWith(value2.TrimEnd('\\') + "\\")) && value1.Length >= value2.Length)
                     {
                         if(value2 != null && maxPath != "" && value2.Length <= maxPath.Length)
                         {

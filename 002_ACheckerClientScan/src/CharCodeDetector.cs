@@ -317,7 +317,7 @@ namespace ACheckerClientScan
             {
                 return "euc-jp";
             }
-            else if (uniCount > sjisCount)
+            else if (uniCount >= sjisCount && uniCount > -1)
             {
                 return "utf-8";
             }

@@ -102,6 +102,7 @@ namespace ACheckerClientScan
         /// </summary>
         private static void ScaniInit()
         {
+            Exception tmpError = null;
             // 一時フォルダがある場合
             try
             {
@@ -116,14 +117,12 @@ namespace ACheckerClientScan
             catch (Exception e)
             {
                 // If the temp folder could not be deleted, the scan still goes ahead with whatever
-                // is left in it.
-                AUtil.Log(e.ToString(), false);
+                // is left in it; the error is logged once the old log is gone.
+                tmpError = e;
             }
             // ログファイルがある場合
             try
             {
-                // The log is deleted after the temp-folder step, so an error logged there is lost
-                // when this file is removed.
                 if (System.IO.File.Exists(AUtil.GetLogPath()))
                 {
                     // ログファイルを削除
@@ -134,6 +133,10 @@ namespace ACheckerClientScan
             {
                 // If deletion fails, new log entries are added to the existing file.
                 AUtil.Log(e.ToString(), false);
+            }
+            if (tmpError != null)
+            {
+                AUtil.Log(tmpError.ToString(), false);
             }
         }
 

@@ -101,8 +101,9 @@ namespace ACheckerClientScan
                     catch
                     {
                         // An unparsable ran_at is treated as the newest possible time, so the
-                        // cache is trusted instead of being rebuilt.
+                        // cache is trusted instead of being rebuilt; the cache pass reads it too.
                         RanAt = DateTime.Parse("9999/12/31 23:59");
+                        ScanCatch["ran_at"] = RanAt.ToString();
                     }
                     // A dictionary updated after the last scan makes cached counts stale, so
                     // everything is rescanned.

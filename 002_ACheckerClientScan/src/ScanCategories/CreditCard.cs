@@ -20,11 +20,11 @@ namespace ACheckerClientScan.ScanCategories
             "(" + AUtil.NotConnectionChar + "|^)(4|４|四)" + AUtil.RegexInteger + "{12}(?:" + AUtil.RegexInteger + "{3})(" + AUtil.NotConnectionChar + "|$)",
             "(" + AUtil.NotConnectionChar + "|^)(4|４|四)" + AUtil.RegexInteger + "{3}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}(" + AUtil.NotConnectionChar + "|$)",
             "(" + AUtil.NotConnectionChar + "|^)(5|５|五)([1-5]|[１-５]|[一二三四五])" + AUtil.RegexInteger + "{14}(" + AUtil.NotConnectionChar + "|$)",
-            "(" + AUtil.NotConnectionChar + "|^)(5|５|五)([1-5]|[１-５]|[一二三四五])" + AUtil.RegexInteger + "{2}" + AUtil.ConnectionChar + "\\d{4}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}" + AUtil.ConnectionChar + AUtil.RegexInteger+ "{4}(" + AUtil.NotConnectionChar + "|$)",
-            "(" + AUtil.NotConnectionChar + "|^)(3|３|三)(?:0([1-5]|[１-５]|[一二三四五]) |([68]|[６８]|[六八])" + AUtil.RegexInteger + ")" + AUtil.RegexInteger + "{11}(" + AUtil.NotConnectionChar + "|$)",
-            "(" + AUtil.NotConnectionChar + "|^)(3|３|三)(?:0[0-5] |[68]" + AUtil.RegexInteger + ")" + AUtil.RegexInteger + AUtil.ConnectionChar + AUtil.RegexInteger + "{6}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}(" + AUtil.NotConnectionChar + "|$)",
-            "(" + AUtil.NotConnectionChar + "|^)(6|６|六)(?:(011|００１|〇一一)|(5|５|五)" + AUtil.RegexInteger + "{2})" + AUtil.RegexInteger + "{12}(" + AUtil.NotConnectionChar + "|$)",
-            "(" + AUtil.NotConnectionChar + "|^)(6|６|六)(?:(011|００１|〇一一)|(5|５|五)" + AUtil.RegexInteger + "{2})" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}(" + AUtil.NotConnectionChar + "|$)",
+            "(" + AUtil.NotConnectionChar + "|^)(5|５|五)([1-5]|[１-５]|[一二三四五])" + AUtil.RegexInteger + "{2}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}" + AUtil.ConnectionChar + AUtil.RegexInteger+ "{4}(" + AUtil.NotConnectionChar + "|$)",
+            "(" + AUtil.NotConnectionChar + "|^)(3|３|三)(?:0([1-5]|[１-５]|[一二三四五])|([68]|[６８]|[六八])" + AUtil.RegexInteger + ")" + AUtil.RegexInteger + "{11}(" + AUtil.NotConnectionChar + "|$)",
+            "(" + AUtil.NotConnectionChar + "|^)(3|３|三)(?:0[0-5]|[68]" + AUtil.RegexInteger + ")" + AUtil.RegexInteger + AUtil.ConnectionChar + AUtil.RegexInteger + "{6}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}(" + AUtil.NotConnectionChar + "|$)",
+            "(" + AUtil.NotConnectionChar + "|^)(6|６|六)(?:(011|０１１|〇一一)|(5|５|五)" + AUtil.RegexInteger + "{2})" + AUtil.RegexInteger + "{12}(" + AUtil.NotConnectionChar + "|$)",
+            "(" + AUtil.NotConnectionChar + "|^)(6|６|六)(?:(011|０１１|〇一一)|(5|５|五)" + AUtil.RegexInteger + "{2})" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}(" + AUtil.NotConnectionChar + "|$)",
             "(" + AUtil.NotConnectionChar + "|^)(?:(2131|２１３１|二一三一)|(1800|１８００|一八〇〇)|(35|３５|三五)" + AUtil.RegexInteger + "{3})" + AUtil.RegexInteger + "{11}(" + AUtil.NotConnectionChar + "|$)" 
         };
 
