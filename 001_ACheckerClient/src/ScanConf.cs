@@ -287,7 +287,8 @@ namespace ACheckerClient
 						{
 							// The configured day is applied again in the next month, so a day
 							// clamped in a shorter month (Feb 28 for 31) does not carry over.
-							nextDT = ScanConf.GetDateTime(nextDT.AddMonths(1).Year, nextDT.AddMonths(1).Month, num, hour, minute, 0);
+							var nextMonth = nextDT.AddMonths(1);
+							nextDT = ScanConf.GetDateTime(nextMonth.Year, nextMonth.Month, num, hour, minute, 0);
 						}
 					break;
 					case "weekly":
