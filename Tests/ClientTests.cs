@@ -143,7 +143,7 @@ namespace Tests
             {
                 Settings.Default.ManagerIp = "127.0.0.1";
                 Directory.CreateDirectory(Path.GetDirectoryName(AUtil.GetNewMsiPath()));
-                AutoUpdate.FileDunload();
+                AutoUpdate.FileDownload();
                 Assert.False(File.Exists(AUtil.GetNewMsiPath()));
             }
             finally

@@ -238,7 +238,7 @@ namespace ACheckerClient
         /// <summary>
         /// 開いているウィンドウがないOffice系アプリケーションを終了させます。
         /// </summary>
-        public static bool InActiveOfficeProceseKill()
+        public static bool InactiveOfficeProcessKill()
         {
             Dictionary<int, string> windowList = WindowTitleList();
 
@@ -433,7 +433,7 @@ namespace ACheckerClient
         /// </summary>
         /// <param name="ProcessName">プロセス名</param>
         /// <returns></returns>
-        public static void prosaceStop(string ProcessName = null)
+        public static void ProcessStop(string ProcessName = null)
         {
             var processName = "A-Checker-Client";
             if (ProcessName != null)
@@ -698,7 +698,7 @@ namespace ACheckerClient
                 if (procs.ProcessName == processName && procs.MainWindowHandle != IntPtr.Zero && procs.Responding == false)
                 {
                     //応答していない場合はプロセスを終了する
-                    AUtil.prosaceStop(processName);
+                    AUtil.ProcessStop(processName);
 
                 }
             }
@@ -706,14 +706,14 @@ namespace ACheckerClient
         /// <summary>
         /// 日付型の文字列をファイル名フォーマットに置換します
         /// </summary>
-        public static string DatetimeForAnderFormatar(string str)
+        public static string DatetimeForUnderscoreFormatter(string str)
         {
             return str.Replace(" ", "_").Replace("/", "_").Replace(":", "_");
         }
         /// <summary>
         /// ファイル名を日付型フォーマットに置換します
         /// </summary>
-        public static string FileNameForDatetimeFomatar(string str)
+        public static string FileNameForDatetimeFormatter(string str)
         {
             string[] array = System.IO.Path.GetFileNameWithoutExtension(@str).Split('_');
             if (array.Length != 6)

@@ -48,7 +48,7 @@ namespace ACheckerClient
                 {
                     AUtil.Log("msiexec.exe /norestart /quiet /i \"" + AUtil.GetNewMsiPath() + "\"");
                     AUtil.CmdStart("msiexec.exe /norestart /quiet /i \"" + AUtil.GetNewMsiPath() + "\"");
-                    AUtil.prosaceStop();
+                    AUtil.ProcessStop();
                 }
                 catch (Exception e)
                 {
@@ -60,7 +60,7 @@ namespace ACheckerClient
         /// <summary>
         /// A-Checker Manager から新しいバージョンのインストーラをダウンロードします。
         /// </summary>
-        public static void FileDunload()
+        public static void FileDownload()
         {
             string msiPath = AUtil.GetNewMsiPath();
             FileStream fileStream = null;

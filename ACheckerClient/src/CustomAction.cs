@@ -21,8 +21,8 @@ namespace ACheckerClient
         public override void Install(IDictionary stateSaver)
         {
 
-            AUtil.prosaceStop();
-            AUtil.prosaceStop("A-Checker-Client-Scan");
+            AUtil.ProcessStop();
+            AUtil.ProcessStop("A-Checker-Client-Scan");
 
             base.Install(stateSaver);
         }
@@ -39,8 +39,8 @@ namespace ACheckerClient
             base.Uninstall(savedState);
             try
             {
-                AUtil.prosaceStop();
-                AUtil.prosaceStop("A-Checker-Client-Scan");
+                AUtil.ProcessStop();
+                AUtil.ProcessStop("A-Checker-Client-Scan");
 
                 RemoveAppData("ACheckerClient");
 
@@ -57,9 +57,9 @@ namespace ACheckerClient
         {
             base.Commit(stateSaver);
 
-            AUtil.prosaceStop();
+            AUtil.ProcessStop();
 
-            AUtil.prosaceStop("A-Checker-Client-Scan");
+            AUtil.ProcessStop("A-Checker-Client-Scan");
 
             try
             {

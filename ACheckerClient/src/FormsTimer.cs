@@ -370,7 +370,7 @@ namespace ACheckerClient
                 // 送信が完了したらスキャン結果送信終了apiを叩く
                 if (error_flg)
                 {
-                    scanRegistrationEnd(AUtil.FileNameForDatetimeFomatar(pathName[0]));
+                    scanRegistrationEnd(AUtil.FileNameForDatetimeFormatter(pathName[0]));
 
                     Properties.Settings.Default.ScanPostMiss = false;
 
@@ -417,7 +417,7 @@ namespace ACheckerClient
                 // from being split twice.
                 if (body.ran_at == null || body.ran_at == "" ||
                     Properties.Settings.Default.LastScanDateCreateAt >= DateTime.Parse(body.ran_at) ||
-                    Directory.Exists(AUtil.GetScanDataPath() + "\\" + AUtil.DatetimeForAnderFormatar(body.ran_at)))
+                    Directory.Exists(AUtil.GetScanDataPath() + "\\" + AUtil.DatetimeForUnderscoreFormatter(body.ran_at)))
                 {
                     return;
                 }
@@ -429,12 +429,12 @@ namespace ACheckerClient
                 Properties.Settings.Default.Save();
 
                 // 同じ日付フォルダ削除
-                if (Directory.Exists(AUtil.GetScanDataPath() + "\\" + AUtil.DatetimeForAnderFormatar(body.ran_at)))
+                if (Directory.Exists(AUtil.GetScanDataPath() + "\\" + AUtil.DatetimeForUnderscoreFormatter(body.ran_at)))
                 {
-                    Directory.Delete(AUtil.GetScanDataPath() + "\\" + AUtil.DatetimeForAnderFormatar(body.ran_at), true);
+                    Directory.Delete(AUtil.GetScanDataPath() + "\\" + AUtil.DatetimeForUnderscoreFormatter(body.ran_at), true);
                 }
 
-                Directory.CreateDirectory(AUtil.GetScanDataPath() + "\\" + AUtil.DatetimeForAnderFormatar(body.ran_at));
+                Directory.CreateDirectory(AUtil.GetScanDataPath() + "\\" + AUtil.DatetimeForUnderscoreFormatter(body.ran_at));
 
 
                 // スキャン結果が設定の件数以上あった場合分割したデータを作成
@@ -466,12 +466,12 @@ namespace ACheckerClient
                     createScanDataNum += body2.scan_details.Count();
                     AUtil.Log("スキャン結果ファイル作成 : " + createScanDataNum + " / " + scanTotalNum);
 
-                    string Data = Scan.ScanDataFomater(body2, body.ran_at);
+                    string Data = Scan.ScanDataFormatter(body2, body.ran_at);
 
                     // Files are named 0.data, 1.data and so on in a directory named after ran_at.
                     // ScanPostStart later recovers the ran_at from that directory name.
                     using (StreamWriter output = new StreamWriter(AUtil.GetScanDataPath() + "\\" +
-                        AUtil.DatetimeForAnderFormatar(body.ran_at) + "\\" + i + ".data", false, Encoding.GetEncoding("utf-8")))
+                        AUtil.DatetimeForUnderscoreFormatter(body.ran_at) + "\\" + i + ".data", false, Encoding.GetEncoding("utf-8")))
                     {
                         output.Write(Data);
                     }
@@ -736,7 +736,7 @@ namespace ACheckerClient
                     Console.WriteLine("@@@@@ダウンロード");
                     AUtil.Log("ダウンロード開始");
 
-                    AutoUpdate.FileDunload();
+                    AutoUpdate.FileDownload();
 
                     AUtil.Log("ダウンロード終了");
                     Console.WriteLine("@@@@@ダウンロード終了");

@@ -37,8 +37,8 @@ namespace ACheckerClient
         {
             try
             {
-                AUtil.prosaceStop("A-Checker-Client-Scan");
-                AUtil.InActiveOfficeProceseKill();
+                AUtil.ProcessStop("A-Checker-Client-Scan");
+                AUtil.InactiveOfficeProcessKill();
                 // The flags are reset and saved only after the process stop and the Office kill
                 // succeed; if either throws, the flags keep their old values.
                 Properties.Settings.Default.StopScan = false;
@@ -51,7 +51,7 @@ namespace ACheckerClient
             }
         }
 
-        public static string ScanDataFomater(ScanRegistrationRequest Data, string Datetime = null)
+        public static string ScanDataFormatter(ScanRegistrationRequest Data, string Datetime = null)
         {
             // With no time given, the current local time is used in the culture's default format
             // rather than a fixed pattern.
@@ -126,18 +126,18 @@ namespace ACheckerClient
                     // parse or insert failure is logged, and rows already inserted remain.
                     foreach (ScanRegistrationData.Data LocalData in jsonData.scan_details)
                     {
-                        Dictionary<string, object> DataBeinsert = new Dictionary<string, object>();
-                        DataBeinsert["ran_at"] = datetime;
-                        DataBeinsert["place_name_count"] = LocalData.place_name_count;
-                        DataBeinsert["mail_address_count"] = LocalData.mail_address_count;
-                        DataBeinsert["my_number_count"] = LocalData.my_number_count;
-                        DataBeinsert["credit_card_count"] = LocalData.credit_card_count;
-                        DataBeinsert["file_name"] = LocalData.file_name;
-                        DataBeinsert["other_count"] = LocalData.other_count;
-                        DataBeinsert["person_name_count"] = LocalData.person_name_count;
-                        DataBeinsert["postal_code_count"] = LocalData.postal_code_count;
-                        DataBeinsert["telphone_count"] = LocalData.telphone_count;
-                        ORMapper.Insert("scan_data", DataBeinsert);
+                        Dictionary<string, object> DataToInsert = new Dictionary<string, object>();
+                        DataToInsert["ran_at"] = datetime;
+                        DataToInsert["place_name_count"] = LocalData.place_name_count;
+                        DataToInsert["mail_address_count"] = LocalData.mail_address_count;
+                        DataToInsert["my_number_count"] = LocalData.my_number_count;
+                        DataToInsert["credit_card_count"] = LocalData.credit_card_count;
+                        DataToInsert["file_name"] = LocalData.file_name;
+                        DataToInsert["other_count"] = LocalData.other_count;
+                        DataToInsert["person_name_count"] = LocalData.person_name_count;
+                        DataToInsert["postal_code_count"] = LocalData.postal_code_count;
+                        DataToInsert["telphone_count"] = LocalData.telphone_count;
+                        ORMapper.Insert("scan_data", DataToInsert);
                     }
                 }
             }
@@ -404,7 +404,7 @@ namespace ACheckerClient
             foreach (var directoryPath in Directory.GetDirectories(AUtil.GetScanDataPath(), "*", SearchOption.AllDirectories))
             {
                 //フォルダが存在し、フォルダ名から導かれるスキャン開始時間が期限より前なら、フォルダを削除する
-                if (Directory.Exists(directoryPath) && DateTime.Parse(AUtil.FileNameForDatetimeFomatar(directoryPath)) < nowStartDate)
+                if (Directory.Exists(directoryPath) && DateTime.Parse(AUtil.FileNameForDatetimeFormatter(directoryPath)) < nowStartDate)
                 {
                     Directory.Delete(directoryPath, true);
                 }
