@@ -467,7 +467,7 @@ namespace ACheckerClient
         /// <returns></returns>
         public static long GetVersionNumber(string SpecifiedVersion = null)
         {
-            string[] version = new string[] {};
+            string[] version;
             if (SpecifiedVersion == null)
             {
                 version = AUtil.GetVersion().Split('.');

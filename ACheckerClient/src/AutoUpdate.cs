@@ -19,10 +19,8 @@ namespace ACheckerClient
         /// </summary>
         public static string GetJsonClientVersion()
         {
-            string strJsonClientVersion = "{"
+            return "{"
                  + @"""version"":""" + AUtil.GetVersion() +@""",""api_key"":""" + AUtil.GetApiKey() + @"""}";
-
-            return strJsonClientVersion;
         }
         /// <summary>
         /// 受信したデータから新しいバージョンを返します。

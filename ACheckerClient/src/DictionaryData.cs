@@ -44,9 +44,7 @@ namespace ACheckerClient
 				// dictionary entry.
 				value = "0001/01/01 00:00:00";
 			}
-			StringWriter sw = new StringWriter();
-			sw.Write("{\"updated_at\":\"" + value + "\",\"api_key\":\"" + AUtil.GetApiKey() + "\"}");
-			return sw.ToString();
+			return "{\"updated_at\":\"" + value + "\",\"api_key\":\"" + AUtil.GetApiKey() + "\"}";
 		}
 
 		/// <summary>

@@ -302,7 +302,7 @@ namespace ACheckerClient
         /// </summary>
         private static void ScanPostStart(string DateNow)
         {
-            Dictionary<string, object> result = new Dictionary<string, object>();
+            Dictionary<string, object> result;
             bool error_flg = true;
 
             try
@@ -400,7 +400,6 @@ namespace ACheckerClient
         /// <param name="DateNow">現在の時間</param>
         private static void ScanDataCreate(string DateNow)
         {
-            Dictionary<string, object> result = new Dictionary<string, object>();
             try
             {
                 // Once files have been built for a scan, nothing more is built until
@@ -544,8 +543,7 @@ namespace ACheckerClient
         {
             try
             {
-                Dictionary<string, object> response = new Dictionary<string, object>();
-                response = ApiPost.GetScanRegistrationEndData(Scan.GetScanRegistrationEnd(date), "scan_registration_end");
+                Dictionary<string, object> response = ApiPost.GetScanRegistrationEndData(Scan.GetScanRegistrationEnd(date), "scan_registration_end");
                 if (System.Convert.ToString(response["status"]) == "success")
                 {
                     Properties.Settings.Default.ScanEndErrorRanAt = "";

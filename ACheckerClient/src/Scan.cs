@@ -59,9 +59,8 @@ namespace ACheckerClient
             {
                 Datetime = DateTime.Now.ToString();
             }
-            ScanRegistrationRequest postData = new ScanRegistrationRequest();
-            // This replaces the new instance, so the caller's object itself is modified.
-            postData = Data;
+            // postData is the caller's object itself, so the caller sees these fields set.
+            ScanRegistrationRequest postData = Data;
             postData.mac_address = Properties.Settings.Default.DefaultMacAddress;
             postData.ran_at = Datetime;
             postData.api_key = AUtil.GetApiKey();
@@ -272,11 +271,10 @@ namespace ACheckerClient
                 }
 
                 DataContractJsonSerializer jsonRead = new DataContractJsonSerializer(typeof(ScanRegistrationRequest));
-                ScanRegistrationRequest requestData = new ScanRegistrationRequest();
 
                 using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(json)))
                 {
-                    requestData = (ScanRegistrationRequest)jsonRead.ReadObject(ms);
+                    ScanRegistrationRequest requestData = (ScanRegistrationRequest)jsonRead.ReadObject(ms);
 
                     //スキャンデータが1件もない場合は送る対象外
                     if (requestData.scan_details.Count <= 0)

@@ -34,10 +34,8 @@ namespace ACheckerClient
 			{
 				value = "0001/01/01 00:00";
 			}
-			StringWriter sw = new StringWriter();
 			// Neither value is escaped, so a quote or backslash in either one breaks the JSON.
-			sw.Write("{\"updated_at\":\"" + value + "\",\"api_key\":\"" + AUtil.GetApiKey() + "\"}");
-			return sw.ToString();
+			return "{\"updated_at\":\"" + value + "\",\"api_key\":\"" + AUtil.GetApiKey() + "\"}";
 		}
 
 		/// <summary>
