@@ -184,7 +184,7 @@ namespace ACheckerClientScan
         /// Process names are compared case-insensitively against the bare executable name, without
         /// ".exe".
         /// </summary>
-        public static bool IsActivePPTProcese(List<string> proNames)
+        public static bool IsActivePPTProcess(List<string> proNames)
         {
             foreach (string proName in proNames)
             {
@@ -197,7 +197,7 @@ namespace ACheckerClientScan
             return false;
         }
 
-        public static bool IsActiveExeProcese(List<string> proNames)
+        public static bool IsActiveExeProcess(List<string> proNames)
         {
             foreach (string proName in proNames)
             {
@@ -209,7 +209,7 @@ namespace ACheckerClientScan
             return false;
         }
 
-        public static bool IsActiveDocProcese(List<string> proNames)
+        public static bool IsActiveDocProcess(List<string> proNames)
         {
             foreach (string proName in proNames)
             {
@@ -438,7 +438,7 @@ namespace ACheckerClientScan
         public static long MaxFileSize = 5000000;
         public static long MaxCompressionFileSize = 10000000;
         public static string[] toxyActiveType = {".doc",".xls",".xlsx",".pdf"};
-        public static string[] plane = { ".csv", ".tsv", ".txt" };
+        public static string[] plain = { ".csv", ".tsv", ".txt" };
         public static string[] ppList = { ".ppt", ".pptx", ".pptm", ".pot", ".potx", ".potm", ".ppam", ".pps", ".ppsx", ".ppsx", ".ppsm" };
         public static string[] xlList = { ".xlsm", ".xlt", ".xltx", ".xltm", ".xlsb", ".xlam" };
         public static string[] doList = { ".docx", ".docm", ".dot", ".dotx", ".dotm" };

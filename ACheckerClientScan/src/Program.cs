@@ -29,7 +29,7 @@ namespace ACheckerClientScan
 
             // 呼んだ日付か現在の日付を入れる
             var DateNow = DateTime.Now.ToString();
-            // The string is passed on as given, and Scan.ScanStart and ScanDataFomater store it as
+            // The string is passed on as given, and Scan.ScanStart and ScanDataFormatter store it as
             // ran_at.
             if(keyValues.ContainsKey("/datetime") == true)
             {
@@ -81,7 +81,7 @@ namespace ACheckerClientScan
         private static void ProcessStart(string DateNow)
         {
             // スキャン処理の初期化
-            ScaniInit();
+            ScanInit();
             // Any exception from the scan is logged and swallowed here, so Main always reaches its
             // finally block and releases the mutex.
             try
@@ -91,7 +91,7 @@ namespace ACheckerClientScan
             }
             catch (Exception e)
             {
-                // This is logged after ScaniInit has deleted the log file, so the new log holds
+                // This is logged after ScanInit has deleted the log file, so the new log holds
                 // only this run's entries.
                 AUtil.Log(e.ToString(), false);
             }
@@ -100,7 +100,7 @@ namespace ACheckerClientScan
         /// <summary>
         /// スキャン処理始める時、一時ファイルとログファイルがあるなら削除
         /// </summary>
-        private static void ScaniInit()
+        private static void ScanInit()
         {
             Exception tmpError = null;
             // 一時フォルダがある場合

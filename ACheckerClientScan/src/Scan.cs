@@ -37,7 +37,7 @@ namespace ACheckerClientScan
         /// スキャンを始める文書の種類リスト
         /// プレーンテキスト、Excel、Word、PowerPoint
         /// </summary>
-        public static List<string> ScanFileTypes = new List<string> { "plane", "xls", "doc", "ppt" };
+        public static List<string> ScanFileTypes = new List<string> { "plain", "xls", "doc", "ppt" };
         /// <summary>
         /// リスト化したスキャンするファイルを保存する変数
         /// </summary>
@@ -149,8 +149,8 @@ namespace ACheckerClientScan
                 data = ScanTargetNo();
             }
             // 出力するデータの整形
-            ScanDataFomater(data, Datetime);
-            // The same object was given ran_at inside ScanDataFomater, so the caller sees the
+            ScanDataFormatter(data, Datetime);
+            // The same object was given ran_at inside ScanDataFormatter, so the caller sees the
             // stored timestamp.
             return data;
         }
@@ -193,7 +193,7 @@ namespace ACheckerClientScan
         /// <param name="Data"></param>
         /// <param name="Datetime"></param>
         /// <returns></returns>
-        private static string ScanDataFomater(ScanCacheData Data, string Datetime = null)
+        private static string ScanDataFormatter(ScanCacheData Data, string Datetime = null)
         {
             // ScanStart always passes a non-null value, so this default applies only to other
             // callers.
@@ -276,8 +276,8 @@ namespace ACheckerClientScan
                 //それ以外はテキストとして扱う
                 else
                 {
-                    // Anything unmatched, including archives, falls into "plane".
-                    obj["plane"].Add(value);
+                    // Anything unmatched, including archives, falls into "plain".
+                    obj["plain"].Add(value);
                 }
             }
             // Every key in ScanFileTypes is always present, even when its list is empty.
@@ -417,7 +417,7 @@ namespace ACheckerClientScan
                 ScanCacheData data = new ScanCacheData();
                 using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(json)))
                 {
-                    //デシリアライズ（serializerで指定したフォーマットのデータをScanCatchDataのフォーマットにする）
+                    //デシリアライズ（serializerで指定したフォーマットのデータをScanCacheDataのフォーマットにする）
                     data = (ScanCacheData)serializer.ReadObject(ms);
                     // データが存在してるかどうか
                     if (data.scan_details.Count > 0)

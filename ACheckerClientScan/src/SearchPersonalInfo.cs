@@ -13,7 +13,7 @@ namespace ACheckerClientScan
     public class SearchPersonalInfo : Scan
     {
         // スキャン済みの情報が格納されている
-        private static Dictionary<string, object> ScanCatch = GetCache();
+        private static Dictionary<string, object> ScanCache = GetCache();
 
         //スキャンしない言葉が格納されている、garbage_files.csvをデフォルトとして追加
         public static Dictionary<string, List<string>> SearchNotTarget = DictionaryData.GetSearchNotTarget();
@@ -62,11 +62,11 @@ namespace ACheckerClientScan
                 
                 // The window titles are checked once before starting Office. Instances created
                 // here may themselves show up in the later check.
-                if (!AUtil.IsActiveDocProcese(WinTitle))
+                if (!AUtil.IsActiveDocProcess(WinTitle))
                 {
                     Word2 = new Microsoft.Office.Interop.Word.Application();
                 }
-                if (!AUtil.IsActiveExeProcese(WinTitle))
+                if (!AUtil.IsActiveExeProcess(WinTitle))
                 {
                     Excel2 = new Microsoft.Office.Interop.Excel.Application();
                 }
@@ -91,19 +91,19 @@ namespace ACheckerClientScan
             try
             {
                 // When there is no cache or it is empty, every file is fully scanned.
-                if (ScanCatch.ContainsKey("ran_at"))
+                if (ScanCache.ContainsKey("ran_at"))
                 {
                     DateTime RanAt = new DateTime();
                     try
                     {
-                        RanAt = DateTime.Parse(ScanCatch["ran_at"].ToString());
+                        RanAt = DateTime.Parse(ScanCache["ran_at"].ToString());
                     }
                     catch
                     {
                         // An unparsable ran_at is treated as the newest possible time, so the
                         // cache is trusted instead of being rebuilt; the cache pass reads it too.
                         RanAt = DateTime.Parse("9999/12/31 23:59");
-                        ScanCatch["ran_at"] = RanAt.ToString();
+                        ScanCache["ran_at"] = RanAt.ToString();
                     }
                     // A dictionary updated after the last scan makes cached counts stale, so
                     // everything is rescanned.
@@ -133,7 +133,7 @@ namespace ACheckerClientScan
             try
             {
                 if (PowerPoint != null
-                    && AUtil.IsActivePPTProcese(Proc) == false)
+                    && AUtil.IsActivePPTProcess(Proc) == false)
                 {
                     PowerPoint.Quit();
                     // The reference is released after Quit so that the COM process can exit. Each
@@ -167,7 +167,7 @@ namespace ACheckerClientScan
             try
             {
                 if (Excel2 != null
-                    && AUtil.IsActiveExeProcese(Proc) == false)
+                    && AUtil.IsActiveExeProcess(Proc) == false)
                 {//使っていない場合
                     Excel2.Quit();
                     Marshal.ReleaseComObject(Excel2);
@@ -203,7 +203,7 @@ namespace ACheckerClientScan
             try
             {
                 if (Word2 != null
-                    && AUtil.IsActiveDocProcese(Proc) == false)
+                    && AUtil.IsActiveDocProcess(Proc) == false)
                 {//使っていない場合
                     object Null1 = System.Type.Missing;
                     object Null2 = System.Type.Missing;
@@ -221,7 +221,7 @@ namespace ACheckerClientScan
             return FilesScanData;
         }
 
-        //（1回目）前回のスキャン実行日時がimportした辞書のデータが更新された日時より新しい場合で、jsonCash情報に処理できるファイルが存在しない場合のスキャン処理
+        //（1回目）前回のスキャン実行日時がimportした辞書のデータが更新された日時より新しい場合で、jsonCache情報に処理できるファイルが存在しない場合のスキャン処理
         private static ScanCacheData ScanAll(List<string> Files, ScanCacheData FilesScanData)
         {
             // 返却値の構造体を宣言
@@ -249,7 +249,7 @@ namespace ACheckerClientScan
             return FilesScanData;
         }
         
-        //(2回目)前回のスキャン実行日時がimportした辞書のデータが更新された日時より新しい場合で、jsonCash情報に処理できるファイルが存在している場合のスキャン処理
+        //(2回目)前回のスキャン実行日時がimportした辞書のデータが更新された日時より新しい場合で、jsonCache情報に処理できるファイルが存在している場合のスキャン処理
         private static ScanCacheData ScanAllCache(List<string> Files,ScanCacheData FilesScanData)
         { // 返却するデータの構造情報を初期化
             // Any previous result list is discarded. Cached entries are copied in by reference.
@@ -261,13 +261,13 @@ namespace ACheckerClientScan
                 // 進捗を計算しやすいように、何番目のファイルを処理してるかの番号を順次に足していく
                 count++;
                 // jsonファイルのキャッシュファイルを取得して格納
-                Dictionary<string, ScanCacheData.Data> scan_datas = (Dictionary<string, ScanCacheData.Data>)ScanCatch["scan_datas"];
+                Dictionary<string, ScanCacheData.Data> scan_datas = (Dictionary<string, ScanCacheData.Data>)ScanCache["scan_datas"];
                 // ファイルの最終更新日時を取得
                 DateTime ScanFileDateTime   =  System.IO.File.GetLastWriteTime(FileName);
                 // 何番目のファイルをスキャンしたか、ファイル名、ファイルサイズをログにみえるように表示
                 AUtil.Log(count.ToString() + "/" + Files.Count() + "  file name is :  " + FileName + "\r\n " + " :filesize is : " + AUtil.GetFileSize(FileName) + " byte", false);
                 //ファイルの更新日時が前回スキャン日時以前で、キャッシュにファイル名が存在する場合
-                if (ScanFileDateTime <= DateTime.Parse(ScanCatch["ran_at"].ToString()) && scan_datas.ContainsKey(FileName))
+                if (ScanFileDateTime <= DateTime.Parse(ScanCache["ran_at"].ToString()) && scan_datas.ContainsKey(FileName))
                 {
                     // A file is reused only if it is unmodified since the last scan and was in
                     // that scan. Skipped entries are reused too, even if the size limit has
@@ -498,24 +498,24 @@ namespace ACheckerClientScan
         /// 一定の容量を超えるとスキャンを中断する
         /// </summary>
         /// <returns></returns>
-        private static bool FileSizeOrverSkip(string FileName)
+        private static bool IsWithinFileSizeLimit(string FileName)
         {
-            // Despite its name, true means "within the size limit, so scan it". Over the limit
-            // returns false.
-            bool Skip = true;
+            // True means within the size limit, so the file is scanned; over the limit returns
+            // false.
+            bool WithinLimit = true;
             // Archives are recognised by case-sensitive extension and use the larger or different
             // MaxCompressionFileSize limit.
             if (FileName.EndsWith(".zip") || FileName.EndsWith(".tar") || FileName.EndsWith(".gz"))
             {
                 if (AUtil.GetFileSize(FileName) > AUtil.MaxCompressionFileSize) // 圧縮ファイルサイズ超
-                    Skip = false;
+                    WithinLimit = false;
             }
             else
             {
                 if (AUtil.GetFileSize(FileName) > AUtil.MaxFileSize) // 標準ファイルサイズ超
-                    Skip = false;
+                    WithinLimit = false;
             }
-            return Skip;
+            return WithinLimit;
         }
 
         /// <summary>
@@ -528,7 +528,7 @@ namespace ACheckerClientScan
             Dictionary<string, int> ScanDataObj = new Dictionary<string, int>();
             // Dispatch is by case-sensitive file ending. Everything else, including Office
             // documents, goes to TextLoader.
-            if (FileSizeOrverSkip(FileName))
+            if (IsWithinFileSizeLimit(FileName))
             {
                 if (FileName.EndsWith(".zip"))
                 {
