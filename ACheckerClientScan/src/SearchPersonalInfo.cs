@@ -291,149 +291,149 @@ namespace ACheckerClientScan
         /// <summary>
         /// スキャン対象単語が何か所にあるか計上して返す
         /// </summary>
-        /// <param name="WordList"></param>
+        /// <param name="Text"></param>
         /// <param name="Data"></param>
         /// <returns></returns>
-        public static Dictionary<string, int> ScanDataCount(string WordList, Dictionary<string, int> Data)
+        public static Dictionary<string, int> ScanDataCount(string Text, Dictionary<string, int> Data)
         {
             // For each match position, this keeps the winning category. Only one entry survives
             // per position.
             Dictionary<int, List<Dictionary<int, string>>> ReList = new Dictionary<int, List<Dictionary<int, string>>>();
             List<int> MixKeyList = new List<int>(); 
-            Dictionary<int, int> ASearchCount   = ScanCategories.PlaceName.SearchParam(WordList);
-            Dictionary<int, int> BSearchCount   = ScanCategories.PersonName.SearchParam(WordList);
-            Dictionary<int, int> CSearchCount   = ScanCategories.MailAddress.SearchParam(WordList);
-            Dictionary<int, int> DSearchCount   = ScanCategories.CreditCard.SearchParam(WordList);
-            Dictionary<int, int> ESearchCount   = ScanCategories.MyNumber.SearchParam(WordList);
-            Dictionary<int, int> FSearchCount   = ScanCategories.Telphone.SearchParam(WordList);
-            Dictionary<int, int> GSearchCount   = ScanCategories.PostalCode.SearchParam(WordList);
-            Dictionary<int, int> HSearchCount   = ScanCategories.Other.SearchParam(WordList);
+            Dictionary<int, int> PlaceNameMatches = ScanCategories.PlaceName.SearchParam(Text);
+            Dictionary<int, int> PersonNameMatches = ScanCategories.PersonName.SearchParam(Text);
+            Dictionary<int, int> MailAddressMatches = ScanCategories.MailAddress.SearchParam(Text);
+            Dictionary<int, int> CreditCardMatches = ScanCategories.CreditCard.SearchParam(Text);
+            Dictionary<int, int> MyNumberMatches = ScanCategories.MyNumber.SearchParam(Text);
+            Dictionary<int, int> TelphoneMatches = ScanCategories.Telphone.SearchParam(Text);
+            Dictionary<int, int> PostalCodeMatches = ScanCategories.PostalCode.SearchParam(Text);
+            Dictionary<int, int> OtherMatches = ScanCategories.Other.SearchParam(Text);
             // Positions that appear in more than one category are listed again, which can re-run
             // the same position. Every occurrence overwrites ReList[mixkey] with the same result.
-            MixKeyList.AddRange(ASearchCount.Keys);
-            MixKeyList.AddRange(BSearchCount.Keys);
-            MixKeyList.AddRange(CSearchCount.Keys);
-            MixKeyList.AddRange(DSearchCount.Keys);
-            MixKeyList.AddRange(FSearchCount.Keys);
-            MixKeyList.AddRange(GSearchCount.Keys);
-            MixKeyList.AddRange(HSearchCount.Keys);
-            MixKeyList.AddRange(ESearchCount.Keys);
+            MixKeyList.AddRange(PlaceNameMatches.Keys);
+            MixKeyList.AddRange(PersonNameMatches.Keys);
+            MixKeyList.AddRange(MailAddressMatches.Keys);
+            MixKeyList.AddRange(CreditCardMatches.Keys);
+            MixKeyList.AddRange(TelphoneMatches.Keys);
+            MixKeyList.AddRange(PostalCodeMatches.Keys);
+            MixKeyList.AddRange(OtherMatches.Keys);
+            MixKeyList.AddRange(MyNumberMatches.Keys);
 
             foreach(int mixkey in MixKeyList)
             {
                 // Per position, the longest match wins. Ties keep every tied category, but the
-                // loop at 1078 then keeps only one of them.
+                // loop over categoryLengths below then keeps only one of them.
                 int MaxSearchCount = 0;
-                Dictionary<string, int> massageData = new Dictionary<string, int>(); ;
-                if (ASearchCount.ContainsKey(mixkey))
+                Dictionary<string, int> categoryLengths = new Dictionary<string, int>();
+                if (PlaceNameMatches.ContainsKey(mixkey))
                 {
-                    massageData["place_name"] = ASearchCount[mixkey];
-                    MaxSearchCount = ASearchCount[mixkey];
+                    categoryLengths["place_name"] = PlaceNameMatches[mixkey];
+                    MaxSearchCount = PlaceNameMatches[mixkey];
                 }
-                if(BSearchCount.ContainsKey(mixkey))
+                if(PersonNameMatches.ContainsKey(mixkey))
                 {
-                    if(MaxSearchCount == 0 || MaxSearchCount == BSearchCount[mixkey])
+                    if(MaxSearchCount == 0 || MaxSearchCount == PersonNameMatches[mixkey])
                     {
-                        massageData["person_name"] = BSearchCount[mixkey];
-                        MaxSearchCount = BSearchCount[mixkey];
+                        categoryLengths["person_name"] = PersonNameMatches[mixkey];
+                        MaxSearchCount = PersonNameMatches[mixkey];
                     }
-                    else if(MaxSearchCount < BSearchCount[mixkey]){
+                    else if(MaxSearchCount < PersonNameMatches[mixkey]){
 
                         // A longer match discards all the shorter categories collected so far.
-                        massageData = new Dictionary<string, int>();
-                        massageData["person_name"] = BSearchCount[mixkey];
-                        MaxSearchCount = BSearchCount[mixkey];
+                        categoryLengths = new Dictionary<string, int>();
+                        categoryLengths["person_name"] = PersonNameMatches[mixkey];
+                        MaxSearchCount = PersonNameMatches[mixkey];
                     }
                 }
-                if (CSearchCount.ContainsKey(mixkey))
+                if (MailAddressMatches.ContainsKey(mixkey))
                 {
-                    if (MaxSearchCount == 0 || MaxSearchCount == CSearchCount[mixkey])
+                    if (MaxSearchCount == 0 || MaxSearchCount == MailAddressMatches[mixkey])
                     {
-                        massageData["mail_address"] = CSearchCount[mixkey];
-                        MaxSearchCount = CSearchCount[mixkey];
+                        categoryLengths["mail_address"] = MailAddressMatches[mixkey];
+                        MaxSearchCount = MailAddressMatches[mixkey];
                     }
-                    else if (MaxSearchCount < CSearchCount[mixkey])
+                    else if (MaxSearchCount < MailAddressMatches[mixkey])
                     {
-                        massageData = new Dictionary<string, int>();
-                        massageData["mail_address"] = CSearchCount[mixkey];
-                        MaxSearchCount = CSearchCount[mixkey];
+                        categoryLengths = new Dictionary<string, int>();
+                        categoryLengths["mail_address"] = MailAddressMatches[mixkey];
+                        MaxSearchCount = MailAddressMatches[mixkey];
                     }
                 }
-                if (DSearchCount.ContainsKey(mixkey))
+                if (CreditCardMatches.ContainsKey(mixkey))
                 {
-                    if (MaxSearchCount == 0 || MaxSearchCount == DSearchCount[mixkey])
+                    if (MaxSearchCount == 0 || MaxSearchCount == CreditCardMatches[mixkey])
                     {
-                        massageData["credit_card"] = DSearchCount[mixkey];
-                        MaxSearchCount = DSearchCount[mixkey];
+                        categoryLengths["credit_card"] = CreditCardMatches[mixkey];
+                        MaxSearchCount = CreditCardMatches[mixkey];
                     }
-                    else if (MaxSearchCount < DSearchCount[mixkey])
+                    else if (MaxSearchCount < CreditCardMatches[mixkey])
                     {
-                        massageData = new Dictionary<string, int>();
-                        massageData["credit_card"] = DSearchCount[mixkey];
-                        MaxSearchCount = DSearchCount[mixkey];
+                        categoryLengths = new Dictionary<string, int>();
+                        categoryLengths["credit_card"] = CreditCardMatches[mixkey];
+                        MaxSearchCount = CreditCardMatches[mixkey];
                     }
                 }
-                if (ESearchCount.ContainsKey(mixkey))
+                if (MyNumberMatches.ContainsKey(mixkey))
                 {
-                    if (MaxSearchCount == 0 || MaxSearchCount == ESearchCount[mixkey])
+                    if (MaxSearchCount == 0 || MaxSearchCount == MyNumberMatches[mixkey])
                     {
-                        massageData["my_number"] = ESearchCount[mixkey];
-                        MaxSearchCount = ESearchCount[mixkey];
+                        categoryLengths["my_number"] = MyNumberMatches[mixkey];
+                        MaxSearchCount = MyNumberMatches[mixkey];
                     }
-                    else if (MaxSearchCount < ESearchCount[mixkey])
+                    else if (MaxSearchCount < MyNumberMatches[mixkey])
                     {
-                        massageData = new Dictionary<string, int>();
-                        massageData["my_number"] = ESearchCount[mixkey];
-                        MaxSearchCount = ESearchCount[mixkey];
+                        categoryLengths = new Dictionary<string, int>();
+                        categoryLengths["my_number"] = MyNumberMatches[mixkey];
+                        MaxSearchCount = MyNumberMatches[mixkey];
                     }
                 }
-                if (FSearchCount.ContainsKey(mixkey))
+                if (TelphoneMatches.ContainsKey(mixkey))
                 {
-                    if (MaxSearchCount == 0 || MaxSearchCount == FSearchCount[mixkey])
+                    if (MaxSearchCount == 0 || MaxSearchCount == TelphoneMatches[mixkey])
                     {
-                        massageData["telphone"] = FSearchCount[mixkey];
-                        MaxSearchCount = FSearchCount[mixkey];
+                        categoryLengths["telphone"] = TelphoneMatches[mixkey];
+                        MaxSearchCount = TelphoneMatches[mixkey];
                     }
-                    else if (MaxSearchCount < FSearchCount[mixkey])
+                    else if (MaxSearchCount < TelphoneMatches[mixkey])
                     {
-                        massageData = new Dictionary<string, int>();
-                        massageData["telphone"] = FSearchCount[mixkey];
-                        MaxSearchCount = FSearchCount[mixkey];
+                        categoryLengths = new Dictionary<string, int>();
+                        categoryLengths["telphone"] = TelphoneMatches[mixkey];
+                        MaxSearchCount = TelphoneMatches[mixkey];
                     }
                 }
-                if (GSearchCount.ContainsKey(mixkey))
+                if (PostalCodeMatches.ContainsKey(mixkey))
                 {
-                    if (MaxSearchCount == 0 || MaxSearchCount == GSearchCount[mixkey])
+                    if (MaxSearchCount == 0 || MaxSearchCount == PostalCodeMatches[mixkey])
                     {
-                        massageData["postal_code"] = GSearchCount[mixkey];
-                        MaxSearchCount = GSearchCount[mixkey];
+                        categoryLengths["postal_code"] = PostalCodeMatches[mixkey];
+                        MaxSearchCount = PostalCodeMatches[mixkey];
                     }
-                    else if (MaxSearchCount < GSearchCount[mixkey])
+                    else if (MaxSearchCount < PostalCodeMatches[mixkey])
                     {
-                        massageData = new Dictionary<string, int>();
-                        massageData["postal_code"] = GSearchCount[mixkey];
-                        MaxSearchCount = GSearchCount[mixkey];
+                        categoryLengths = new Dictionary<string, int>();
+                        categoryLengths["postal_code"] = PostalCodeMatches[mixkey];
+                        MaxSearchCount = PostalCodeMatches[mixkey];
                     }
                 }
-                if (HSearchCount.ContainsKey(mixkey))
+                if (OtherMatches.ContainsKey(mixkey))
                 {
-                    if (MaxSearchCount == 0 || MaxSearchCount == HSearchCount[mixkey])
+                    if (MaxSearchCount == 0 || MaxSearchCount == OtherMatches[mixkey])
                     {
-                        massageData["other"] = HSearchCount[mixkey];
-                        MaxSearchCount = HSearchCount[mixkey];
+                        categoryLengths["other"] = OtherMatches[mixkey];
+                        MaxSearchCount = OtherMatches[mixkey];
                     }
-                    else if (MaxSearchCount < HSearchCount[mixkey])
+                    else if (MaxSearchCount < OtherMatches[mixkey])
                     {
-                        massageData = new Dictionary<string, int>();
-                        massageData["other"] = HSearchCount[mixkey];
-                        MaxSearchCount = HSearchCount[mixkey];
+                        categoryLengths = new Dictionary<string, int>();
+                        categoryLengths["other"] = OtherMatches[mixkey];
+                        MaxSearchCount = OtherMatches[mixkey];
                     }
                 }
 
-                foreach (KeyValuePair<string, int> keyValuePair in massageData)
+                foreach (KeyValuePair<string, int> keyValuePair in categoryLengths)
                 {
                     // The list is recreated on each pass. With tied categories, only the last one
-                    // in massageData's order counts.
+                    // in categoryLengths's order counts.
                     ReList[mixkey] = new List<Dictionary<int, string>>();
                     ReList[mixkey].Add(new Dictionary<int, string> { { keyValuePair.Value, keyValuePair.Key } });
                 }
@@ -460,16 +460,16 @@ namespace ACheckerClientScan
         /// スキャン対象単語を見つけて、スキャン対象ファイル情報から正規表現検索で情報をキャッチして返す
         /// </summary>
         /// <param name="regex"></param>
-        /// <param name="WordList"></param>
+        /// <param name="Text"></param>
         /// <param name="NotTarget"></param>
         /// <returns></returns>
-        public static Dictionary<int, int> SearchRegexCount(Regex regex, string WordList, List<string> NotTarget)
+        public static Dictionary<int, int> SearchRegexCount(Regex regex, string Text, List<string> NotTarget)
         {
 
             Dictionary<int, int> maxSearch = new Dictionary<int, int>();
             // Key is the match start index and value is its length. A match found in the NotTarget
             // list is left out.
-            foreach (Match match in regex.Matches(WordList))
+            foreach (Match match in regex.Matches(Text))
             {
                 if (NotTarget.IndexOf(match.Value) == -1)
                 {

@@ -26,16 +26,16 @@ namespace ACheckerClientScan.FileTypesRead
         public static Dictionary<string, int> ReadBook(string FileName,int num)
         {
 
-            Dictionary<string, int>regex_list = new Dictionary<string,int>();
-            regex_list["place_name"] = 0;
-            regex_list["credit_card"] = 0;
-            regex_list["mail_address"] = 0;
-            regex_list["my_number"] = 0;
-            regex_list["other"] = 0;
-            regex_list["person_name"] = 0;
-            regex_list["postal_code"] = 0;
-            regex_list["telphone"] = 0;
-            regex_list["is_skip"] = 0;
+            Dictionary<string, int>Results = new Dictionary<string,int>();
+            Results["place_name"] = 0;
+            Results["credit_card"] = 0;
+            Results["mail_address"] = 0;
+            Results["my_number"] = 0;
+            Results["other"] = 0;
+            Results["person_name"] = 0;
+            Results["postal_code"] = 0;
+            Results["telphone"] = 0;
+            Results["is_skip"] = 0;
 
             try
             {
@@ -61,25 +61,25 @@ namespace ACheckerClientScan.FileTypesRead
                     // TextLoader's result must carry all eight keys. A missing one throws and
                     // marks the archive skipped.
                     Dictionary<string, int> ret = TextLoader.ReadBook(aFile);
-                    regex_list["place_name"]  += ret["place_name"];
-                    regex_list["credit_card"] += ret["credit_card"];
-                    regex_list["mail_address"] += ret["mail_address"];
-                    regex_list["my_number"] += ret["my_number"];
-                    regex_list["other"] += ret["other"];
-                    regex_list["person_name"] += ret["person_name"];
-                    regex_list["postal_code"] += ret["postal_code"];
-                    regex_list["telphone"] += ret["telphone"];
+                    Results["place_name"]  += ret["place_name"];
+                    Results["credit_card"] += ret["credit_card"];
+                    Results["mail_address"] += ret["mail_address"];
+                    Results["my_number"] += ret["my_number"];
+                    Results["other"] += ret["other"];
+                    Results["person_name"] += ret["person_name"];
+                    Results["postal_code"] += ret["postal_code"];
+                    Results["telphone"] += ret["telphone"];
                     AUtil.WaitForScan(Scan.scanSpeed);
                 }
             }catch (System.AccessViolationException ex)
             {
                 Console.WriteLine("tarGzエラー");
                 Console.WriteLine(ex.ToString());
-                regex_list["is_skip"] = 1;
+                Results["is_skip"] = 1;
             }
             catch
             {
-                regex_list["is_skip"] = 1;
+                Results["is_skip"] = 1;
             }
 
             // Runs whether or not scanning failed. A delete failure is only logged, and the counts
@@ -97,7 +97,7 @@ namespace ACheckerClientScan.FileTypesRead
                 Console.WriteLine("tmp削除エラー");
             }
 
-            return regex_list;
+            return Results;
         }
 
         private static void ExtractTar(Stream stream, string destDir)

@@ -23,16 +23,16 @@ namespace ACheckerClientScan.FileTypesRead
         /// </summary>
         public static Dictionary<string, int> ReadBook(string FileName,int num)
         {
-            Dictionary<string, int> regex_list = new Dictionary<string, int>();
-            regex_list["place_name"] = 0;
-            regex_list["credit_card"] = 0;
-            regex_list["mail_address"] = 0;
-            regex_list["my_number"] = 0;
-            regex_list["other"] = 0;
-            regex_list["person_name"] = 0;
-            regex_list["postal_code"] = 0;
-            regex_list["telphone"] = 0;
-            regex_list["is_skip"] = 0;
+            Dictionary<string, int> Results = new Dictionary<string, int>();
+            Results["place_name"] = 0;
+            Results["credit_card"] = 0;
+            Results["mail_address"] = 0;
+            Results["my_number"] = 0;
+            Results["other"] = 0;
+            Results["person_name"] = 0;
+            Results["postal_code"] = 0;
+            Results["telphone"] = 0;
+            Results["is_skip"] = 0;
 
 
             try
@@ -57,25 +57,25 @@ namespace ACheckerClientScan.FileTypesRead
                     // A missing key in TextLoader's result throws and marks the whole archive
                     // skipped.
                     Dictionary<string,int> ret = TextLoader.ReadBook(aFile);
-                    regex_list["place_name"]   += ret["place_name"];
-                    regex_list["credit_card"]  += ret["credit_card"];
-                    regex_list["mail_address"] += ret["mail_address"];
-                    regex_list["my_number"]    += ret["my_number"];
-                    regex_list["other"]        += ret["other"];
-                    regex_list["person_name"]  += ret["person_name"];
-                    regex_list["postal_code"]  += ret["postal_code"];
-                    regex_list["telphone"]     += ret["telphone"];
+                    Results["place_name"]   += ret["place_name"];
+                    Results["credit_card"]  += ret["credit_card"];
+                    Results["mail_address"] += ret["mail_address"];
+                    Results["my_number"]    += ret["my_number"];
+                    Results["other"]        += ret["other"];
+                    Results["person_name"]  += ret["person_name"];
+                    Results["postal_code"]  += ret["postal_code"];
+                    Results["telphone"]     += ret["telphone"];
                     AUtil.WaitForScan(Scan.scanSpeed);
                 }
             }catch (System.AccessViolationException ex)
             {
                 Console.WriteLine("tarエラー");
                 Console.WriteLine(ex.ToString());
-                regex_list["is_skip"] = 1;
+                Results["is_skip"] = 1;
             }
             catch (System.Exception)
             {
-                regex_list["is_skip"] = 1;
+                Results["is_skip"] = 1;
             }
 
             // Cleanup runs even after a failure. A delete error is only logged.
@@ -93,7 +93,7 @@ namespace ACheckerClientScan.FileTypesRead
             }
 
 
-            return regex_list;
+            return Results;
         }
 
         private static void ExtractTar(Stream stream, string destDir)

@@ -28,10 +28,10 @@ namespace ACheckerClientScan.ScanCategories
             "(" + AUtil.NotConnectionChar + "|^)(?:(2131|２１３１|二一三一)|(1800|１８００|一八〇〇)|(35|３５|三五)" + AUtil.RegexInteger + "{3})" + AUtil.RegexInteger + "{11}(" + AUtil.NotConnectionChar + "|$)" 
         };
 
-        public static Dictionary<int,int> SearchParam(string WordList)
+        public static Dictionary<int,int> SearchParam(string Text)
         {
 
-            return SearchRegexCount(SearchTarget["credit_card"], WordList, SearchNotTarget["credit_card"]);
+            return SearchRegexCount(SearchTarget["credit_card"], Text, SearchNotTarget["credit_card"]);
         }
     }
 }

@@ -9,10 +9,10 @@ namespace ACheckerClientScan.ScanCategories
         {
            "[a-zA-Z0-9.!#$%&'*+/=?^_`{|}~-]+@[a-zA-Z0-9-]+(?:\\.[a-zA-Z0-9-]+)"
         };
-        public static Dictionary<int, int> SearchParam(string WordList)
+        public static Dictionary<int, int> SearchParam(string Text)
         {
 
-            return SearchRegexCount(SearchTarget["mail_address"], WordList, SearchNotTarget["mail_address"]);
+            return SearchRegexCount(SearchTarget["mail_address"], Text, SearchNotTarget["mail_address"]);
         }
     }
 }

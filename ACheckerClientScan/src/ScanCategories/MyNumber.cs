@@ -13,20 +13,20 @@ namespace ACheckerClientScan.ScanCategories
             "(" + AUtil.NotConnectionChar + "|^)" + AUtil.RegexInteger + "{12}(" + AUtil.NotConnectionChar + "|$)",
             "(" + AUtil.NotConnectionChar + "|^)" + AUtil.RegexInteger + "{4}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}(" + AUtil.NotConnectionChar + "|$)"
         };
-        public static Dictionary<int, int> SearchParam(string WordList)
+        public static Dictionary<int, int> SearchParam(string Text)
         {
-            return MyNumberSearchRegexCount(SearchTarget["my_number"], WordList, SearchNotTarget["my_number"]);
+            return MyNumberSearchRegexCount(SearchTarget["my_number"], Text, SearchNotTarget["my_number"]);
         }
         /// <summary>
         /// Keys are match start indexes and values are their lengths. A match is kept only if its
         /// check digit is valid and its exact text, boundary characters included, is not in
         /// NotTarget.
         /// </summary>
-        public static Dictionary<int, int> MyNumberSearchRegexCount(Regex regex, string WordList, List<string> NotTarget)
+        public static Dictionary<int, int> MyNumberSearchRegexCount(Regex regex, string Text, List<string> NotTarget)
         {
             Dictionary<int, int> matched1 = new Dictionary<int, int>();
 
-            foreach (Match m1 in regex.Matches(WordList))
+            foreach (Match m1 in regex.Matches(Text))
             {
                 if(ValidateMyNumber(m1.Value) && NotTarget.IndexOf(m1.Value) == -1)
                 {

@@ -9,14 +9,14 @@ namespace ACheckerClientScan.ScanCategories
         /// </summary>
         static bool IsTargetSearch = DictionaryData.GetTargetOther();
 
-        public static Dictionary<int, int> SearchParam(string WordList)
+        public static Dictionary<int, int> SearchParam(string Text)
         {
             // When disabled, returns an empty result without running the pattern.
             if (!IsTargetSearch)
             {
                 return new Dictionary<int, int>();
             }
-            return SearchRegexCount(SearchTarget["other"], WordList, SearchNotTarget["other"]);
+            return SearchRegexCount(SearchTarget["other"], Text, SearchNotTarget["other"]);
         }
     }
 }

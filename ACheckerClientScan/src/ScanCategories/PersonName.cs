@@ -4,11 +4,11 @@ namespace ACheckerClientScan.ScanCategories
 {
     public class PersonName : SearchPersonalInfo
     {
-        public static Dictionary<int, int> SearchParam(string WordList)
+        public static Dictionary<int, int> SearchParam(string Text)
         {
 
             // Passes the "person_name" pattern and its exclusion list to SearchRegexCount.
-            return SearchRegexCount(SearchTarget["person_name"],WordList, SearchNotTarget["person_name"]);
+            return SearchRegexCount(SearchTarget["person_name"],Text, SearchNotTarget["person_name"]);
         }
     }
 }

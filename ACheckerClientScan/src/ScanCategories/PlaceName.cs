@@ -8,9 +8,9 @@ namespace ACheckerClientScan.ScanCategories
     {
         static int threshold = 5;
 
-        public static Dictionary<int, int> SearchParam(string WordList)
+        public static Dictionary<int, int> SearchParam(string Text)
         {
-            return PlaceNameSearchRegexCount(SearchTarget["place_name"], WordList, SearchNotTarget["place_name"]);
+            return PlaceNameSearchRegexCount(SearchTarget["place_name"], Text, SearchNotTarget["place_name"]);
         }
 
         /// <summary>
@@ -18,10 +18,10 @@ namespace ACheckerClientScan.ScanCategories
         /// dropped. Excluded and dropped matches still move that start, so matches at 0, 4 and 8
         /// count once.
         /// </summary>
-        public static Dictionary<int, int> PlaceNameSearchRegexCount(Regex regex, string WordList, List<string> NotTarget)
+        public static Dictionary<int, int> PlaceNameSearchRegexCount(Regex regex, string Text, List<string> NotTarget)
         {
             Dictionary<int, int> matched1 = new Dictionary<int, int>();
-            MatchCollection match_list1 = regex.Matches(WordList);
+            MatchCollection match_list1 = regex.Matches(Text);
 
             int last_match_index = -1;
             foreach (Match m1 in match_list1)

@@ -14,9 +14,9 @@ namespace ACheckerClientScan.ScanCategories
             "(" + AUtil.NotConnectionChar + "|^)" + AUtil.RegexInteger + "{3}" + AUtil.ConnectionChar + AUtil.RegexInteger + "{4}(" + AUtil.NotConnectionChar + "|$)"
         };
 
-        public static Dictionary<int, int> SearchParam(string WordList)
+        public static Dictionary<int, int> SearchParam(string Text)
         {
-            return SearchRegexCount(SearchTarget["postal_code"], WordList, SearchNotTarget["postal_code"]);
+            return SearchRegexCount(SearchTarget["postal_code"], Text, SearchNotTarget["postal_code"]);
         }
     }
 }

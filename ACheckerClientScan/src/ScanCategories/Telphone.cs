@@ -48,13 +48,13 @@ namespace ACheckerClientScan.ScanCategories
         };
 
 
-        public static Dictionary<int, int> SearchParam(string WordList)
+        public static Dictionary<int, int> SearchParam(string Text)
         {
-            if (!TelphoneFilterRegex.IsMatch(WordList))
+            if (!TelphoneFilterRegex.IsMatch(Text))
             {
                 return new Dictionary<int, int>();
             }
-            return SearchRegexCount(SearchTarget["telphone"], WordList, SearchNotTarget["telphone"]);
+            return SearchRegexCount(SearchTarget["telphone"], Text, SearchNotTarget["telphone"]);
         }
     }
 }
