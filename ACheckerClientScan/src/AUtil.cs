@@ -68,7 +68,7 @@ namespace ACheckerClientScan
         public static List<string> ReadCsvOrTsv(string FileName,bool tsv = false)
         {
             List<string> ReturnStrs = new List<string>();
-            List<string> strs = new List<string>();
+            List<string> strs;
             using (StreamReader sr = new StreamReader(FileName))
             {
                 while (!sr.EndOfStream)

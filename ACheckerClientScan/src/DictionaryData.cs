@@ -87,14 +87,13 @@ namespace ACheckerClientScan
         /// </summary>
         public static bool GetTargetOther()
         {
-            bool returnBool = false;
             foreach ( Dictionary<string, object> dic in DictionaryDatas)
             {
                 if(dic["category"].ToString() == "other" && dic["is_search_target"].ToString() == "1"){
                     return true;
                 }
             }
-            return returnBool;
+            return false;
         }
         #endregion
     }

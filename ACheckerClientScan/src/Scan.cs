@@ -55,8 +55,7 @@ namespace ACheckerClientScan
             {
                 // This applies when ScanStart is called without an argument. Program.Main always
                 // passes a value.
-                var date = DateTime.Now;
-                Datetime = date.ToString();
+                Datetime = DateTime.Now.ToString();
             }
 
             //スキャン対象のファイルリストを保存
@@ -128,13 +127,11 @@ namespace ACheckerClientScan
             }
 
             // The count can include duplicates if AUtil.GetTargetFiles returns overlapping roots.
-            var text = "target file count : ";
             // スキャン対象ファイル数をログに出力
-            var count = ScanFiles.Count;
-            AUtil.Log(text + count.ToString(), false);
+            AUtil.Log("target file count : " + ScanFiles.Count, false);
 
             // 処理結果を格納する構造体
-            ScanCacheData data = new ScanCacheData();
+            ScanCacheData data;
             // スキャン対象ファイルリストに数値が入っている場合
             if (ScanFiles.Count > 0)
             {
@@ -199,9 +196,7 @@ namespace ACheckerClientScan
             // callers.
             if (Datetime == null) Datetime = DateTime.Now.ToString();
             //出力するデータを格納
-            ScanCacheData obj = new ScanCacheData();
-            // 構造情報
-            obj = Data;
+            ScanCacheData obj = Data;
             // 日時の登録
             obj.ran_at = Datetime;
 
@@ -412,13 +407,11 @@ namespace ACheckerClientScan
                 }
                 //デシリアライズするデータと形式を指定
                 DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(ScanCacheData));
-                // This placeholder is replaced by ReadObject. scan_details being null in the JSON
-                // would throw at Count and delete the cache.
-                ScanCacheData data = new ScanCacheData();
+                // scan_details being null in the JSON would throw at Count and delete the cache.
                 using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(json)))
                 {
                     //デシリアライズ（serializerで指定したフォーマットのデータをScanCacheDataのフォーマットにする）
-                    data = (ScanCacheData)serializer.ReadObject(ms);
+                    ScanCacheData data = (ScanCacheData)serializer.ReadObject(ms);
                     // データが存在してるかどうか
                     if (data.scan_details.Count > 0)
                     {
@@ -430,7 +423,7 @@ namespace ACheckerClientScan
                         {
                             // Keys are full paths as written. A duplicate path keeps the last
                             // entry, and lookups are case-sensitive.
-                            scan_datas[scan_data.file_name.ToString()] = scan_data;
+                            scan_datas[scan_data.file_name] = scan_data;
                         }
                         obj["scan_datas"] = scan_datas;
                     }
@@ -606,8 +599,7 @@ namespace ACheckerClientScan
         {
             // The default is DateTime.MinValue. With no dictionary date, a cached ran_at is never
             // older, so the cache is reused.
-            DateTime result = new DateTime();
-            result = DateTime.Parse("0001/01/01 00:00");
+            DateTime result = DateTime.Parse("0001/01/01 00:00");
             List<string> columns = new List<string> { "dictionary_data_updated_at" };
             var obj = A_Checker_Client_Scan.Lib.ORMapper.Select("scan_conf", columns);
             if (obj.Count <= 0) return result;
@@ -615,7 +607,7 @@ namespace ACheckerClientScan
             if (str == null || str == "") return result;
             // Parsed using the current culture. A bad value throws to GetScanData, which logs it
             // and returns empty results.
-            result = DateTime.Parse(str.ToString());
+            result = DateTime.Parse(str);
             return result;
         }
     }

@@ -93,7 +93,7 @@ namespace ACheckerClientScan
                 // When there is no cache or it is empty, every file is fully scanned.
                 if (ScanCache.ContainsKey("ran_at"))
                 {
-                    DateTime RanAt = new DateTime();
+                    DateTime RanAt;
                     try
                     {
                         RanAt = DateTime.Parse(ScanCache["ran_at"].ToString());
@@ -489,9 +489,7 @@ namespace ACheckerClientScan
         /// <returns></returns>
         public static Regex GetRegex(string str)
         {
-            // 検索内容を変数に入れる
-            Regex RegexObj = new Regex(@str);
-            return RegexObj;
+            return new Regex(str);
         }
 
         /// <summary>
